@@ -1,0 +1,18 @@
+namespace _LORLALORCore.Model
+{
+    /// <summary>
+    /// Step the battery management link is currently busy with.
+    /// </summary>
+    public enum BatteryManagementState
+    {
+        Idle,
+        Running,
+        StopRunning,
+        ReadingSettings,
+        ReadingSetting,
+        ReadingTime,
+        ReadCommand,
+        WriteCommand,
+        Calibration
+    }
+}

@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using GalaSoft.MvvmLight;
+
+namespace _LORLALORCore.Model
+{
+    /// <summary>
+    /// Holds five calibration points each for current and capacity, at 0, 25, 50, 75 and 100, and
+    /// expands them into 51-entry lookup tables.
+    /// </summary>
+    public class CalibrationSettings : ObservableObject
+    {
+        private int _currentMeterScaleNr;
+        private int _current0;
+        private int _current25;
+        private int _current50;
+        private int _current75;
+        private int _current100;
+        private int _capacity0;
+        private int _capacity25;
+        private int _capacity50;
+        private int _capacity75;
+        private int _capacity100;
+
+        public CalibrationSettings()
+        {
+            Properties = GetType().GetProperties();
+            CurrentMatrix = new List<int>();
+            CapacityMatrix = new List<int>();
+
+            // 51 slots, indexes 0 to 50. CalculateMatrices writes through index 50 and relies on
+            // this size.
+            for (int i = 0; i < 51; i++)
+            {
+                CurrentMatrix.Add(0);
+                CapacityMatrix.Add(0);
+            }
+        }
+
+        /// <summary>
+        /// MemberwiseClone would share the two lists, so both are rebuilt to keep edits to the copy
+        /// off the original. The shared Properties array is read-only in use.
+        /// </summary>
+        public CalibrationSettings Copy()
+        {
+            var copy = (CalibrationSettings) MemberwiseClone();
+            copy.CurrentMatrix = new List<int>();
+            
+            foreach (int i in CurrentMatrix)
+            {
+                copy.CurrentMatrix.Add(i);
+            }
+
+            copy.CapacityMatrix = new List<int>();
+
+            foreach (int i in CapacityMatrix)
+            {
+                copy.CapacityMatrix.Add(i);
+            }
+
+            // The copy's tables are recomputed from its points, so any hand edits in the source
+            // lists are overwritten.
+            copy.CalculateMatrices();
+
+            return copy;
+        }
+
+        /// <summary>
+        /// The segments overlap at indexes 12, 25 and 38. Each later call overwrites that boundary
+        /// slot with the next segment's start point, so the call order decides the stored value.
+        /// With distinct 25 and 50 points, for example, index 25 ends up holding the 50 point.
+        /// </summary>
+        public void CalculateMatrices()
+        {
+            Interpolate(Current0, Current25, 12, CurrentMatrix, 0);
+            Interpolate(Current25, Current50, 13, CurrentMatrix, 12);
+            Interpolate(Current50, Current75, 13, CurrentMatrix, 25);
+            Interpolate(Current75, Current100, 13, CurrentMatrix, 38);
+            Interpolate(Capacity0, Capacity25, 12, CapacityMatrix, 0);
+            Interpolate(Capacity25, Capacity50, 13, CapacityMatrix, 12);
+            Interpolate(Capacity50, Capacity75, 13, CapacityMatrix, 25);
+            Interpolate(Capacity75, Capacity100, 13, CapacityMatrix, 38);
+        }
+
+        /// <summary>
+        /// Fills nrSteps slots starting at startIndex, with both end points exact. Interior steps
+        /// use a divisor of nrSteps, not nrSteps - 1, so the last interior step does not reach the
+        /// end point. Example: from 0 to 120 over 13 steps gives 0, 9, 18 ... 102, then 120.
+        /// </summary>
+        private void Interpolate(int from, int to, int nrSteps, List<int> list, int startIndex)
+        {
+            list[startIndex] = from;
+            list[startIndex + nrSteps - 1] = to;
+
+            for (int i = startIndex + 1; i < startIndex + nrSteps - 1; i++)
+            {
+                var newIndex = (i - startIndex);
+                var increment = ((double) (newIndex) * (to - from)/nrSteps);
+                // The decimal cast makes Math.Round use banker's rounding on exact halves, for
+                // example 2.5 becomes 2.
+                list[i] = (int) Math.Round((decimal) (from + increment));
+            }
+        }
+
+        public System.Reflection.PropertyInfo[] Properties { get; set; }
+        public List<int> CurrentMatrix { get; set; }
+        public List<int> CapacityMatrix { get; set; }
+
+        public int CurrentMeterScaleNr
+        {
+            get { return _currentMeterScaleNr; }
+            set
+            {
+                if (_currentMeterScaleNr == value) return;
+                _currentMeterScaleNr = value;
+                RaisePropertyChanged(() => CurrentMeterScaleNr);}
+        }
+
+        public int Current0
+        {
+            get { return _current0; }
+            set
+            {
+                if (_current0 == value) return;
+                _current0 = value;
+                RaisePropertyChanged(() => Current0);
+            }
+        }
+
+        public int Current25
+        {
+            get { return _current25; }
+            set
+            {
+                if (_current25 == value) return;
+                _current25 = value;
+                RaisePropertyChanged(() => Current25);
+            }
+        }
+
+        public int Current50
+        {
+            get { return _current50; }
+            set
+            {
+                if (_current50 == value) return;
+                _current50 = value;
+                RaisePropertyChanged(() => Current50);
+            }
+        }
+
+        public int Current75
+        {
+            get { return _current75; }
+            set
+            {
+                if (_current75 == value) return;
+                _current75 = value;
+                RaisePropertyChanged(() => Current75);
+            }
+        }
+
+        public int Current100
+        {
+            get { return _current100; }
+            set
+            {
+                if (_current100 == value) return;
+                _current100 = value;
+                RaisePropertyChanged(() => Current100);
+            }
+        }
+
+        public int Capacity0
+        {
+            get { return _capacity0; }
+            set
+            {
+                if (_capacity0 == value) return;
+                _capacity0 = value;
+                RaisePropertyChanged(() => Capacity0);
+            }
+        }
+
+        public int Capacity25
+        {
+            get { return _capacity25; }
+            set
+            {
+                if (_capacity25 == value) return;
+                _capacity25 = value;
+                RaisePropertyChanged(() => Capacity25);
+            }
+        }
+
+        public int Capacity50
+        {
+            get { return _capacity50; }
+            set
+            {
+                if (_capacity50 == value) return;
+                _capacity50 = value;
+                RaisePropertyChanged(() => Capacity50);
+            }
+        }
+
+        public int Capacity75
+        {
+            get { return _capacity75; }
+            set
+            {
+                if (_capacity75 == value) return;
+                _capacity75 = value;
+                RaisePropertyChanged(() => Capacity75);
+            }
+        }
+
+        public int Capacity100
+        {
+            get { return _capacity100; }
+            set
+            {
+                if (_capacity100 == value) return;
+                _capacity100 = value;
+                RaisePropertyChanged(() => Capacity100);
+            }
+        }
+    }
+}

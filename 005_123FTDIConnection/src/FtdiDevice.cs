@@ -1,0 +1,65 @@
+using System;
+using _zenteRo;
+using FTD2XX_NET;
+using FTDI = FTD2XX_NET.FTDI;
+
+namespace _123FTDIConnection
+{
+    /// <summary>
+    /// Wraps one entry of the FTDI device list so the framework can treat it as a generic Device.
+    /// </summary>
+    public class FtdiDevice : Device
+    {
+        private FTDI.FT_DEVICE_INFO_NODE mFTDIDevice;
+        public FtdiDevice(DeviceConnection connection, FTDI.FT_DEVICE_INFO_NODE pDevice)
+            : base(connection)
+        {
+            Source = DeviceSource.FTDI;
+            mFTDIDevice = pDevice;
+            Description = pDevice.Description;
+            SerialNumber = pDevice.SerialNumber;
+            Type = pDevice.Type.ToString();
+            LocationId = (int)pDevice.LocId;
+        }
+
+        /// <summary>
+        /// Two wrappers compare equal here when location and serial number match, even if they wrap
+        /// different info nodes.
+        /// </summary>
+        public static bool operator ==(FtdiDevice a, FtdiDevice b)
+        {
+            if (ReferenceEquals(a, b)) return true;
+            if (ReferenceEquals(a, null) || ReferenceEquals(b, null))
+                return false;
+            return a.LocationId == b.LocationId && a.SerialNumber == b.SerialNumber;
+        }
+
+        public static bool operator !=(FtdiDevice a, FtdiDevice b)
+        {
+            return !(a == b);
+        }
+
+        public bool Equals(FtdiDevice other)
+        {
+            if (ReferenceEquals(null, other)) return false;
+            if (ReferenceEquals(this, other)) return true;
+            // Unlike ==, this compares the wrapped info nodes, so == and Equals can disagree for
+            // the same pair.
+            return Equals(other.mFTDIDevice, mFTDIDevice);
+        }
+
+        public override bool Equals(object obj)
+        {
+            if (ReferenceEquals(null, obj)) return false;
+            if (ReferenceEquals(this, obj)) return true;
+            if (obj.GetType() != typeof(FtdiDevice)) return false;
+            return Equals((FtdiDevice)obj);
+        }
+
+        public override int GetHashCode()
+        {
+            // Hashes the wrapped node, consistent with Equals but not with ==.
+            return (mFTDIDevice != null ? mFTDIDevice.GetHashCode() : 0);
+        }
+    }
+}
