@@ -14,7 +14,7 @@ namespace _123FTDIConnection
         public FtdiDevice(DeviceConnection connection, FTDI.FT_DEVICE_INFO_NODE pDevice)
             : base(connection)
         {
-            Source = DeviceSource.FTDI;
+            Source = DeviceSource.Ftdi;
             mFTDIDevice = pDevice;
             Description = pDevice.Description;
             SerialNumber = pDevice.SerialNumber;

@@ -66,26 +66,24 @@ namespace _LORLALORCore.Model
         }
 
         /// <summary>
-        /// The segments overlap at indexes 12, 25 and 38. Each later call overwrites that boundary
-        /// slot with the next segment's start point, so the call order decides the stored value.
-        /// With distinct 25 and 50 points, for example, index 25 ends up holding the 50 point.
+        /// The points sit at indexes 0, 12, 25, 38 and 50. The segments overlap at indexes 12, 25
+        /// and 38, where the end of one segment and the start of the next hold the same point.
         /// </summary>
         public void CalculateMatrices()
         {
-            Interpolate(Current0, Current25, 12, CurrentMatrix, 0);
-            Interpolate(Current25, Current50, 13, CurrentMatrix, 12);
-            Interpolate(Current50, Current75, 13, CurrentMatrix, 25);
+            Interpolate(Current0, Current25, 13, CurrentMatrix, 0);
+            Interpolate(Current25, Current50, 14, CurrentMatrix, 12);
+            Interpolate(Current50, Current75, 14, CurrentMatrix, 25);
             Interpolate(Current75, Current100, 13, CurrentMatrix, 38);
-            Interpolate(Capacity0, Capacity25, 12, CapacityMatrix, 0);
-            Interpolate(Capacity25, Capacity50, 13, CapacityMatrix, 12);
-            Interpolate(Capacity50, Capacity75, 13, CapacityMatrix, 25);
+            Interpolate(Capacity0, Capacity25, 13, CapacityMatrix, 0);
+            Interpolate(Capacity25, Capacity50, 14, CapacityMatrix, 12);
+            Interpolate(Capacity50, Capacity75, 14, CapacityMatrix, 25);
             Interpolate(Capacity75, Capacity100, 13, CapacityMatrix, 38);
         }
 
         /// <summary>
-        /// Fills nrSteps slots starting at startIndex, with both end points exact. Interior steps
-        /// use a divisor of nrSteps, not nrSteps - 1, so the last interior step does not reach the
-        /// end point. Example: from 0 to 120 over 13 steps gives 0, 9, 18 ... 102, then 120.
+        /// Fills nrSteps slots starting at startIndex, linear from one end point to the other, both
+        /// exact. Example: from 0 to 120 over 13 slots gives 0, 10, 20 ... 110, 120.
         /// </summary>
         private void Interpolate(int from, int to, int nrSteps, List<int> list, int startIndex)
         {
@@ -95,7 +93,7 @@ namespace _LORLALORCore.Model
             for (int i = startIndex + 1; i < startIndex + nrSteps - 1; i++)
             {
                 var newIndex = (i - startIndex);
-                var increment = ((double) (newIndex) * (to - from)/nrSteps);
+                var increment = ((double) (newIndex) * (to - from)/(nrSteps - 1));
                 // The decimal cast makes Math.Round use banker's rounding on exact halves, for
                 // example 2.5 becomes 2.
                 list[i] = (int) Math.Round((decimal) (from + increment));

@@ -7,6 +7,7 @@ namespace _LORLALORCore.Model
     {
         BMS,
         OffGrid,
-        MPPT
+        MPPT,
+        IopSerie
     }
 }

@@ -222,6 +222,10 @@ namespace _LORLALORCore.Service
 
 		public void ReadCalibrationSettings(Action<BatteryManagement, Exception> callback)
 		{
+			_batteryManagement.State = BatteryManagementState.Calibration;
+			_currentCallback = callback;
+			_readSettingIndex = 0;
+			WriteCommand(_calibrationCurrentScale);
 		}
 
 		public void StartReadingData()
@@ -615,7 +619,7 @@ namespace _LORLALORCore.Service
 
 					// IopSerie products stop after the calibration table. The restart thresholds
 					// are only read on other product types.
-					if (_batteryManagement.ProductType == ProductTypeEnum.IopSerie)
+					if (_batteryManagement.ProductType == EProductType.IopSerie)
 					{
 						_currentCallback(_batteryManagement, null);
 					}
@@ -1363,7 +1367,8 @@ namespace _LORLALORCore.Service
 		{
 			if (_batteryManagement.State == BatteryManagementState.ReadingSettings
 			    || _batteryManagement.State == BatteryManagementState.ReadingTime
-			    || _batteryManagement.State == BatteryManagementState.ReadingSetting)
+			    || _batteryManagement.State == BatteryManagementState.ReadingSetting
+			    || _batteryManagement.State == BatteryManagementState.Calibration)
 			{
 				ProcessReadSettings(data);
 			}
@@ -1464,6 +1469,10 @@ namespace _LORLALORCore.Service
 					else if (_batteryManagement.State == BatteryManagementState.ReadingSetting)
 					{
 						ProcessReadSetting(_receivedBuffer.Trim());
+					}
+					else if (_batteryManagement.State == BatteryManagementState.Calibration)
+					{
+						ReadNextCalibrationSetting(_receivedBuffer.Trim(), _readSettingIndex);
 					}
 				}
 			}

@@ -1,0 +1,47 @@
+using System;
+using System.Linq;
+using System.Threading;
+using FTD2XX_NET;
+using Xunit;
+
+namespace BMS.Tests
+{
+	public class FtdiDeviceConnectionTests : IDisposable
+	{
+		private readonly FtdiLink _link = new FtdiLink();
+
+		public void Dispose()
+		{
+			_link.Dispose();
+		}
+
+		[Fact]
+		public void ProgramsACablesEepromAndReadsItBack()
+		{
+			FtdiLink.PlugIn("FT0009", "FT232R USB UART");
+			var discovered = new ManualResetEvent(false);
+			_link.Connection.DeviceDiscoveredEvent += device => discovered.Set();
+			_link.Connection.StartDiscovering();
+			Assert.True(discovered.WaitOne(3000));
+			var found = _link.Connection.Devices.Single();
+
+			_link.Connection.WriteEEPROMDevice(found, "123", "123\\BMS");
+
+			var eeprom = _link.Connection.ReadEEPROMDevice(found);
+			Assert.Equal("123", eeprom.Manufacturer);
+			Assert.Equal("123\\BMS", eeprom.Description);
+		}
+
+		[Fact]
+		public void WriteEepromProgramsTheConnectedCable()
+		{
+			var cable = FtdiLink.PlugIn("FT0001", "123\\BMS").Cable;
+			Assert.True(_link.Connect());
+
+			_link.Connection.WriteEEPROM(new FTDI.FT232R_EEPROM_STRUCTURE { Manufacturer = "123", Description = "123\\OFFGRID" });
+
+			Assert.Equal("123", cable.Manufacturer);
+			Assert.Equal("123\\OFFGRID", cable.Description);
+		}
+	}
+}
