@@ -11,14 +11,14 @@ namespace BMS.Tests
 	/// </summary>
 	public class DataServiceTests : IDisposable
 	{
-		private readonly FtdiLink _link = new FtdiLink();
+		private readonly UnitLink _link = new UnitLink();
 
 		public void Dispose()
 		{
 			_link.Dispose();
 		}
 
-		private static void AddSettingsReplies(UnitOnCable unit)
+		private static void AddSettingsReplies(PlayedUnit unit)
 		{
 			string[] replies =
 			{
@@ -37,24 +37,11 @@ namespace BMS.Tests
 			}
 		}
 
-		private static bool WaitFor(Func<bool> condition, int millis = 5000)
-		{
-			for (int waited = 0; waited < millis; waited += 20)
-			{
-				if (condition())
-				{
-					return true;
-				}
-				Thread.Sleep(20);
-			}
-			return condition();
-		}
-
 		[Fact]
 		public void ConnectsOnlyToACableWhoseDescriptionIsANameSignature()
 		{
-			FtdiLink.PlugIn("FT0002", "FT232R USB UART");
-			var unit = FtdiLink.PlugIn("FT0001", "123\\BMS");
+			UnitLink.PlugIn("FT0002", "FT232R USB UART");
+			var unit = UnitLink.PlugIn("FT0001", "123\\BMS");
 			Assert.True(_link.Connect());
 			Assert.True(_link.BatteryManagement.Connected);
 			Assert.Equal("FT0001", _link.Connection.ConnectedDevice.SerialNumber);
@@ -67,7 +54,7 @@ namespace BMS.Tests
 		[Fact]
 		public void ReadSettingsFillsTheModelFromTheUnit()
 		{
-			var unit = FtdiLink.PlugIn("FT0001", "123\\BMS");
+			var unit = UnitLink.PlugIn("FT0001", "123\\BMS");
 			AddSettingsReplies(unit);
 			Assert.True(_link.Connect());
 
@@ -100,7 +87,7 @@ namespace BMS.Tests
 		[Fact]
 		public void ReadsATwoPartSettingAlone()
 		{
-			var unit = FtdiLink.PlugIn("FT0001", "123\\BMS");
+			var unit = UnitLink.PlugIn("FT0001", "123\\BMS");
 			AddSettingsReplies(unit);
 			Assert.True(_link.Connect());
 
@@ -113,7 +100,7 @@ namespace BMS.Tests
 		[Fact]
 		public void AVersionReplyWithTheWrongNumberOfPartsChangesNothing()
 		{
-			var unit = FtdiLink.PlugIn("FT0001", "123\\BMS");
+			var unit = UnitLink.PlugIn("FT0001", "123\\BMS");
 			Assert.True(_link.Connect());
 
 			unit.Replies["\rV@\r"] = "3.1-100-2";
@@ -128,7 +115,7 @@ namespace BMS.Tests
 		[Fact]
 		public void ReadCalibrationSettingsReadsTheScaleAndTheTenPoints()
 		{
-			var unit = FtdiLink.PlugIn("FT0001", "123\\BMS");
+			var unit = UnitLink.PlugIn("FT0001", "123\\BMS");
 			AddSettingsReplies(unit);
 			Assert.True(_link.Connect());
 
@@ -147,16 +134,16 @@ namespace BMS.Tests
 		[Fact]
 		public void LiveDataFillsTheModelAndStopReadingDataResetsIt()
 		{
-			var unit = FtdiLink.PlugIn("FT0001", "123\\BMS");
+			var unit = UnitLink.PlugIn("FT0001", "123\\BMS");
 			unit.Frames = "02+0FA 10519A 2411B3 305127 406163 5186A0 60C150 812300 710011 ";
 			Assert.True(_link.Connect());
 			var bms = _link.BatteryManagement;
 
 			_link.DataService.StartReadingData();
 
-			Assert.True(WaitFor(() => bms.QuickCharge.CurrentValue == ChargeState.On));
+			Assert.True(UnitLink.WaitFor(() => bms.QuickCharge.CurrentValue == ChargeState.On));
 			// A frame starting with 7 asks for the next data at once, far more often than the timer.
-			Assert.True(WaitFor(() => unit.DataRequests >= 10, 2000));
+			Assert.True(UnitLink.WaitFor(() => unit.DataRequests >= 10, 2000));
 			Assert.Equal(BatteryManagementState.Running, bms.State);
 			Assert.Equal(2, bms.CurrentSensorNr);
 			Assert.Equal(250 / 297.0 * 200, bms.TotalCurrent.CurrentValue, 2);
@@ -178,7 +165,7 @@ namespace BMS.Tests
 
 			_link.DataService.StopReadingData();
 
-			Assert.True(WaitFor(() => bms.State == BatteryManagementState.Idle, 3000));
+			Assert.True(UnitLink.WaitFor(() => bms.State == BatteryManagementState.Idle, 3000));
 			Assert.Equal(0, bms.TotalVoltage.CurrentValue);
 			Assert.False(bms.Plugged);
 			Assert.False(bms.TotalVoltage.IsRunning);
@@ -187,7 +174,7 @@ namespace BMS.Tests
 		[Fact]
 		public void ASetCommandIsSentAndCallsBackOnItsEcho()
 		{
-			var unit = FtdiLink.PlugIn("FT0001", "123\\BMS");
+			var unit = UnitLink.PlugIn("FT0001", "123\\BMS");
 			Assert.True(_link.Connect());
 
 			unit.Echo = false;
@@ -195,7 +182,7 @@ namespace BMS.Tests
 
 			_link.DataService.SetMaxCellVoltage(3.654, (bms, error) => echoed.Set());
 
-			Assert.True(WaitFor(() => unit.Received == "VMAX=3.65\r"));
+			Assert.True(UnitLink.WaitFor(() => unit.Received == "VMAX=3.65\r"));
 			Assert.False(echoed.WaitOne(300));
 			unit.Cable.Send("VMAX=3.65\r");
 			Assert.True(echoed.WaitOne(3000));
@@ -204,7 +191,7 @@ namespace BMS.Tests
 		[Fact]
 		public void SetCalibrationSettingsSendsOnlyTheChangedCells()
 		{
-			var unit = FtdiLink.PlugIn("FT0001", "123\\BMS");
+			var unit = UnitLink.PlugIn("FT0001", "123\\BMS");
 			Assert.True(_link.Connect());
 			var settings = _link.BatteryManagement.CalibrationSettings;
 			var original = settings.Copy();
@@ -222,7 +209,7 @@ namespace BMS.Tests
 		[Fact]
 		public void UnpluggingTheCableRunsTheDisconnectCallback()
 		{
-			var unit = FtdiLink.PlugIn("FT0001", "123\\BMS");
+			var unit = UnitLink.PlugIn("FT0001", "123\\BMS");
 			Assert.True(_link.Connect());
 			var disconnected = new ManualResetEvent(false);
 			_link.DataService.DetectDeviceDisconnection((bms, error) => disconnected.Set());

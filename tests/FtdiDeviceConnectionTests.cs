@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using _123FTDIConnection;
 using FTD2XX_NET;
 using Xunit;
 
@@ -8,26 +9,31 @@ namespace BMS.Tests
 {
 	public class FtdiDeviceConnectionTests : IDisposable
 	{
-		private readonly FtdiLink _link = new FtdiLink();
+		private readonly UnitLink _link = new UnitLink();
 
 		public void Dispose()
 		{
 			_link.Dispose();
 		}
 
+		private FtdiDeviceConnection Connection
+		{
+			get { return (FtdiDeviceConnection)_link.Connection; }
+		}
+
 		[Fact]
 		public void ProgramsACablesEepromAndReadsItBack()
 		{
-			FtdiLink.PlugIn("FT0009", "FT232R USB UART");
+			UnitLink.PlugIn("FT0009", "FT232R USB UART");
 			var discovered = new ManualResetEvent(false);
 			_link.Connection.DeviceDiscoveredEvent += device => discovered.Set();
 			_link.Connection.StartDiscovering();
 			Assert.True(discovered.WaitOne(3000));
 			var found = _link.Connection.Devices.Single();
 
-			_link.Connection.WriteEEPROMDevice(found, "123", "123\\BMS");
+			Connection.WriteEEPROMDevice(found, "123", "123\\BMS");
 
-			var eeprom = _link.Connection.ReadEEPROMDevice(found);
+			var eeprom = Connection.ReadEEPROMDevice(found);
 			Assert.Equal("123", eeprom.Manufacturer);
 			Assert.Equal("123\\BMS", eeprom.Description);
 		}
@@ -35,10 +41,10 @@ namespace BMS.Tests
 		[Fact]
 		public void WriteEepromProgramsTheConnectedCable()
 		{
-			var cable = FtdiLink.PlugIn("FT0001", "123\\BMS").Cable;
+			var cable = UnitLink.PlugIn("FT0001", "123\\BMS").Cable;
 			Assert.True(_link.Connect());
 
-			_link.Connection.WriteEEPROM(new FTDI.FT232R_EEPROM_STRUCTURE { Manufacturer = "123", Description = "123\\OFFGRID" });
+			Connection.WriteEEPROM(new FTDI.FT232R_EEPROM_STRUCTURE { Manufacturer = "123", Description = "123\\OFFGRID" });
 
 			Assert.Equal("123", cable.Manufacturer);
 			Assert.Equal("123\\OFFGRID", cable.Description);

@@ -5,7 +5,9 @@ using System.Threading;
 using _123FTDIConnection;
 using _LORLALORCore.Model;
 using _LORLALORCore.Service;
+using _zenteRo;
 using FTD2XX_NET;
+using InTheHand.Net.Bluetooth;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -13,23 +15,24 @@ using Xunit;
 namespace BMS.Tests
 {
 	/// <summary>
-	/// Plays the unit at the far end of a cable: echoes every command it receives, answers a read
-	/// command from Replies with the value and a space, and answers each "$" with Frames.
+	/// Plays the unit at the far end of a cable or link: echoes every command it receives, answers
+	/// a read command from Replies with the value and a space, and answers each "$" with Frames.
 	/// </summary>
-	public class UnitOnCable
+	public class PlayedUnit
 	{
 		private readonly StringBuilder _received = new StringBuilder();
 		private string _pending = "";
 
-		public UnitOnCable(FtdiCable cable)
+		private readonly Action<string> _send;
+
+		public PlayedUnit(Action<string> send)
 		{
-			Cable = cable;
+			_send = send;
 			Replies = new Dictionary<string, string>();
 			Echo = true;
-			cable.Written += OnWritten;
 		}
 
-		public FtdiCable Cable { get; private set; }
+		public FtdiCable Cable { get; set; }
 		public Dictionary<string, string> Replies { get; private set; }
 		public string Frames { get; set; }
 		public bool Echo { get; set; }
@@ -46,7 +49,7 @@ namespace BMS.Tests
 			}
 		}
 
-		private void OnWritten(string text)
+		public void OnWritten(string text)
 		{
 			lock (_received)
 			{
@@ -57,7 +60,7 @@ namespace BMS.Tests
 				DataRequests++;
 				if (Frames != null)
 				{
-					Cable.Send(Frames);
+					_send(Frames);
 				}
 				return;
 			}
@@ -65,43 +68,57 @@ namespace BMS.Tests
 			{
 				return;
 			}
-			Cable.Send(text);
+			_send(text);
 			_pending += text;
 			foreach (var reply in Replies)
 			{
 				if (_pending.EndsWith(reply.Key))
 				{
 					_pending = "";
-					Cable.Send(reply.Value + " ");
+					_send(reply.Value + " ");
 				}
 			}
 		}
 	}
 
 	/// <summary>
-	/// The program's join of model, DataService and FTDI connection, as MainViewModel makes it.
+	/// The program's join of model, DataService and connection, as MainViewModel makes it.
 	/// </summary>
-	public class FtdiLink : IDisposable
+	public class UnitLink : IDisposable
 	{
-		public FtdiLink()
+		public UnitLink() : this(new FtdiDeviceConnection())
+		{
+		}
+
+		public UnitLink(DeviceConnection connection)
 		{
 			if (!BatteryManagement.NameSignatures.Contains("123\\BMS"))
 			{
 				BatteryManagement.NameSignatures.Add("123\\BMS");
 			}
 			BatteryManagement = new BatteryManagement(EProductType.BMS);
-			Connection = new FtdiDeviceConnection();
+			Connection = connection;
 			DataService = new DataService();
 			DataService.Initialize(BatteryManagement, Connection);
 		}
 
 		public BatteryManagement BatteryManagement { get; private set; }
-		public FtdiDeviceConnection Connection { get; private set; }
+		public DeviceConnection Connection { get; private set; }
 		public DataService DataService { get; private set; }
 
-		public static UnitOnCable PlugIn(string serialNumber, string description)
+		public static PlayedUnit PlugIn(string serialNumber, string description)
 		{
-			return new UnitOnCable(FTDI.PlugIn(new FtdiCable { SerialNumber = serialNumber, Description = description, LocId = 1 }));
+			var cable = FTDI.PlugIn(new FtdiCable { SerialNumber = serialNumber, Description = description, LocId = 1 });
+			var unit = new PlayedUnit(cable.Send) { Cable = cable };
+			cable.Written += unit.OnWritten;
+			return unit;
+		}
+
+		public static PlayedUnit InRange(RemoteUnit remote)
+		{
+			var unit = new PlayedUnit(remote.Send);
+			remote.Written += unit.OnWritten;
+			return unit;
 		}
 
 		/// <summary>
@@ -130,6 +147,19 @@ namespace BMS.Tests
 			return result;
 		}
 
+		public static bool WaitFor(Func<bool> condition, int millis = 5000)
+		{
+			for (int waited = 0; waited < millis; waited += 20)
+			{
+				if (condition())
+				{
+					return true;
+				}
+				Thread.Sleep(20);
+			}
+			return condition();
+		}
+
 		public void Dispose()
 		{
 			Connection.Reset();
@@ -137,6 +167,7 @@ namespace BMS.Tests
 			{
 				FTDI.Cables.Clear();
 			}
+			RemoteUnit.Clear();
 		}
 	}
 }
