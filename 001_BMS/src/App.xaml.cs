@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.IO;
 using _LORLALORCore.Model;
-using Messages;
+using BMS.Messages;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;

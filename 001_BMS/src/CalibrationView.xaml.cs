@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using BMS.ViewModel;
 using GalaSoft.MvvmLight.Threading;
 using System.Windows.Media;
-using Messages;
+using BMS.Messages;
 using GalaSoft.MvvmLight.Messaging;
 using _123Helpers;
 

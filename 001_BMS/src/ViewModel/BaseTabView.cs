@@ -25,16 +25,16 @@ namespace BMS.ViewModel {
 		public void ShowSettingsTab() {
 			Messenger.Default.Send<SwitchTabMessage>(new SwitchTabMessage { CurrentViewTab = ViewTabs.Settings });
 
-			// Only an active read moves to FinishedReadingData; every other state is left as it
-			// is.
-			if (BatteryManagement.State == BatteryManagementState.ReadingData)
-				BatteryManagement.State = BatteryManagementState.FinishedReadingData;
+			// Only a running data stream moves to WriteSettings, which stops it; every other state is
+			// left as it is.
+			if (BatteryManagement.State == BatteryManagementState.Running)
+				BatteryManagement.State = BatteryManagementState.WriteSettings;
 		}	
 
 		public void ShowDashboardTab() {
 			Messenger.Default.Send<SwitchTabMessage>(new SwitchTabMessage { CurrentViewTab = ViewTabs.Dashboard });
-			// Sets ReadingData from any state, including SendingSettings.
-			BatteryManagement.State = BatteryManagementState.ReadingData;
+			// Sets ReadData, which starts the data stream, from any state, including ReadingSettings.
+			BatteryManagement.State = BatteryManagementState.ReadData;
 		}
 
 		#region properties
@@ -77,7 +77,7 @@ namespace BMS.ViewModel {
 		#endregion
 
 		public bool IsNotReadingSettings {
-			get { return !(BatteryManagement.State == BatteryManagementState.SendingSettings); }
+			get { return !(BatteryManagement.State == BatteryManagementState.ReadingSettings); }
 			// The assigned value is ignored. Any assignment only raises the notification, and the
 			// result is always computed from State.
 			set { this.RaisePropertyChanged(() => this.IsNotReadingSettings); }

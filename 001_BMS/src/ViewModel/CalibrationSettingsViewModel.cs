@@ -33,7 +33,7 @@ namespace BMS.ViewModel
         IDataService _dataService;
 
         /// <summary>
-        /// Only pt101 and pt103 fill the scale lists. For any other product type they stay null,
+        /// Only BMS and OffGrid fill the scale lists. For any other product type they stay null,
         /// and CurrentMeterScaleText and CurrentSensorNr then have nothing to index or copy.
         /// </summary>
         public CalibrationSettingsViewModel(IDataService dataService)
@@ -46,11 +46,11 @@ namespace BMS.ViewModel
 
             switch (App.ProductType)
             {
-                // pt101 offers ten scales per sensor. Positions 0 to 4 exclude regenerative
+                // BMS offers ten scales per sensor. Positions 0 to 4 exclude regenerative
                 // current and 5 to 9 include it. A scale's position in its list is the
                 // CurrentMeterScaleNr stored for it, so the order here must match the numbers
                 // assigned in the CurrentMeterScaleText setter.
-                case EProductType.pt101:
+                case EProductType.BMS:
                     CurrentMeterScales100 = new List<String>
                     {
                         "25A" + _nonRegenText,
@@ -95,9 +95,9 @@ namespace BMS.ViewModel
                         "500A" + _regenText,
                     };
                     break;
-                // pt103 has no regenerative variants, so only positions 0 to 4 exist. A stored
+                // OffGrid has no regenerative variants, so only positions 0 to 4 exist. A stored
                 // scale number above 4 is out of range for these lists.
-                case EProductType.pt103:
+                case EProductType.OffGrid:
                     CurrentMeterScales100 = new List<String>
                     {
                         "25A" + _nonRegenOffGridText,
@@ -413,7 +413,7 @@ namespace BMS.ViewModel
             get
             {
                 // The stored scale number indexes the list for the current sensor. It must lie
-                // within that list: 0 to 9 for pt101 and 0 to 4 for pt103. Sensor numbers other
+                // within that list: 0 to 9 for BMS and 0 to 4 for OffGrid. Sensor numbers other
                 // than 1, 2 and 4 read from the sensor-1 list.
                 switch (BatteryManagement.CurrentSensorNr)
                 {
@@ -448,7 +448,7 @@ namespace BMS.ViewModel
                 {
                     // Maps the display text back to its position in the list. For example, "75A
                     // (incl. regen. current)" on sensor 1 gives 7.
-                    case EProductType.pt101:                        switch (BatteryManagement.CurrentSensorNr)
+                    case EProductType.BMS:                        switch (BatteryManagement.CurrentSensorNr)
                         {
                             case 1:
                                 switch (value)
@@ -558,7 +558,7 @@ namespace BMS.ViewModel
                                 break;
                         }
                         break;
-                    case EProductType.pt103:
+                    case EProductType.OffGrid:
                         switch (BatteryManagement.CurrentSensorNr)
                         {
                             case 1:

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Windows;
 using _123BluetoothConnection;
-using _LORLALORCore.Helper;
 using _LORLALORCore.Model;
 using _LORLALORCore.Service;
 using _zenteRo;
@@ -239,7 +238,7 @@ namespace BMS.ViewModel
 		{
 			get
 			{
-				if (App.ProductType == EProductType.Bms)
+				if (App.ProductType == EProductType.BMS)
 				{
 					return ("123\\BMS v" + AppVersion);
 				}
@@ -247,7 +246,7 @@ namespace BMS.ViewModel
 				{
 					return ("123\\OffGrid v" + AppVersion);
 				}
-				// Product types other than Bms and OffGrid get an empty title.
+				// Product types other than BMS and OffGrid get an empty title.
 				return string.Empty;
 			}
 		}

@@ -7,7 +7,7 @@ using _LORLALORCore.Model;
 using System.Threading;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using Messages;
+using BMS.Messages;
 
 namespace BMS.Views
 {

@@ -5,11 +5,8 @@ using _zenteRo;
 using _briteRia;
 using _123Helpers;
 using System.Windows.Threading;
-using _LORLALORCore.Interface;
 using GalaSoft.MvvmLight.Command;
 using _123BluetoothConnection;
-using _zenteRo.Interface;
-using _123FTDIConnection.Interface;
 using _LORLALORCore.Model;
 
 namespace BMS.Views

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using _LORLALORCore.Model;
 using GalaSoft.MvvmLight.Messaging;
-using Messages;
+using BMS.Messages;
 
 namespace BMS.Views
 {

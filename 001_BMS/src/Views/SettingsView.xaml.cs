@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using System.Windows;
 using _briteRia;
-using _LORLALORCore.Interface;
 using System.Windows.Threading;
 using _zenteRo;
 using System.ComponentModel;

@@ -4,7 +4,7 @@ using BMS.ViewModel;
 using GalaSoft.MvvmLight.Messaging;
 using _briteRia;
 using BMS.Views;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace _LORLALOR
 {

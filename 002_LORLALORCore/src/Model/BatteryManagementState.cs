@@ -13,6 +13,12 @@ namespace _LORLALORCore.Model
         ReadingTime,
         ReadCommand,
         WriteCommand,
-        Calibration
+        Calibration,
+        ReadSettings,
+        WriteSettings,
+        ReadData,
+        NotDiscovered,
+        // The link with nothing running.
+        Connected = Idle
     }
 }

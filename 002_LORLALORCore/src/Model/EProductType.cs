@@ -8,6 +8,9 @@ namespace _LORLALORCore.Model
         BMS,
         OffGrid,
         MPPT,
-        IopSerie
+        IopSerie,
+        PCS,
+        SecondaryBatteries,
+        PCE
     }
 }
