@@ -110,6 +110,7 @@ namespace BMS.ViewModel
 			else
 			{
 				_ftdiDeviceConnection = new FtdiDeviceConnection();
+				_ftdiDeviceConnection.DebugMessageEvent += _bluetoothDeviceConnection_DebugMessageEvent;
 
 				_dataService.Initialize(BatteryManagement, _ftdiDeviceConnection);
 			}
@@ -201,6 +202,8 @@ namespace BMS.ViewModel
 							}
 							else
 							{
+								// What the unit holds now: the calibration window's Save sends only what differs.
+								batteryManagement2.OriginalCalibrationSettings = batteryManagement2.CalibrationSettings.Copy();
 								Messenger.Default.Send(new StatusMessage
 									                       {
 										                       IsError = false,

@@ -2,6 +2,7 @@ using System.Windows;
 using BMS.Messages;
 using BMS.ViewModel;
 using GalaSoft.MvvmLight.Messaging;
+using GalaSoft.MvvmLight.Threading;
 using _briteRia;
 using BMS.Views;
 using CommonServiceLocator;
@@ -80,7 +81,7 @@ namespace _LORLALOR
             // The flag is true only while the calibration window is constructed and is cleared
             // before ShowDialog, which blocks until the dialog closes.
             viewModel.IsInitializing = true;
-            CalibrationWindow window = new CalibrationWindow();
+            CalibrationWindow window = new CalibrationWindow(viewModel);
             window.Owner = this;
 
             viewModel.IsInitializing = false;
@@ -105,6 +106,18 @@ namespace _LORLALOR
             // If DataContext is unset or not a MainViewModel, the load command is skipped.
             if(viewModel != null)
             {
+                // Each debug message added to DebugText goes on to the debug window.
+                int shownLength = 0;
+                viewModel.PropertyChanged += (o, args) =>
+                {
+                    if (args.PropertyName != "DebugText") return;
+                    string text = viewModel.DebugText;
+                    DispatcherHelper.CheckBeginInvokeOnUI(() =>
+                    {
+                        _debugWindow.HandleNewText(text.Substring(shownLength).TrimEnd());
+                        shownLength = text.Length;
+                    });
+                };
                 viewModel.ViewLoadedCommand.Execute(null);
             }
         }
