@@ -179,13 +179,21 @@ namespace BMS.Tests
 
 			unit.Echo = false;
 			var echoed = new ManualResetEvent(false);
+			int calls = 0;
 
-			_link.DataService.SetMaxCellVoltage(3.654, (bms, error) => echoed.Set());
+			_link.DataService.SetMaxCellVoltage(3.654, (bms, error) =>
+			{
+				calls++;
+				echoed.Set();
+			});
 
 			Assert.True(UnitLink.WaitFor(() => unit.Received == "VMAX=3.65\r"));
 			Assert.False(echoed.WaitOne(300));
 			unit.Cable.Send("VMAX=3.65\r");
 			Assert.True(echoed.WaitOne(3000));
+			// Later chunks do not call back again.
+			unit.Cable.Send("0");
+			Assert.False(UnitLink.WaitFor(() => calls > 1, 500));
 		}
 
 		[Fact]

@@ -34,6 +34,17 @@ namespace BMS.Tests
 			bms.ProcessData("02+XYZ");
 			Assert.Equal(0, bms.TotalVoltage.CurrentValue);
 			Assert.Equal(0, bms.TotalCurrent.CurrentValue);
+
+			// Non-hex sensor, cell and time fields are dropped too; a bad charge mode keeps the lights.
+			bms.ProcessData("3X5127");
+			bms.ProcessData("1X519A");
+			bms.ProcessData("81X300");
+			bms.ProcessData("71001X");
+			Assert.Equal(0, bms.MinTempCell.Nr);
+			Assert.Equal(0, bms.MinVoltageCell.Nr);
+			Assert.True(bms.LightError);
+			Assert.True(bms.Plugged);
+			Assert.Equal(ChargeState.Off, bms.QuickCharge.CurrentValue);
 		}
 
 		[Fact]

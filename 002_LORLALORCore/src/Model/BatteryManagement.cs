@@ -190,8 +190,7 @@ namespace _LORLALORCore.Model
         }
 
         /// <summary>
-        /// EmergencyCharge, the device and clock fields and CurrentSensorNr are left untouched
-        /// here.
+        /// The device and clock fields and CurrentSensorNr are left untouched here.
         /// </summary>
         public void ResetModel()
         {
@@ -207,6 +206,7 @@ namespace _LORLALORCore.Model
 
             BalancedCharge.CurrentValue = BalancedCharge.DefaultValue;
             QuickCharge.CurrentValue = QuickCharge.DefaultValue;
+            EmergencyCharge.CurrentValue = EmergencyCharge.DefaultValue;
 
             LightError = false;
             LightHigh = false;
@@ -272,10 +272,10 @@ namespace _LORLALORCore.Model
         private void ProcessTemperature(string value, bool isMin)
         {
             int newValue=0;
+            int sensorNr;
 
-            // This uses the throwing overload, so a non-hex sensor field raises FormatException
-            // before the temperature is checked.
-            var sensorNr = ParseHex(value.Substring(0, 2));
+            // A non-hex sensor field drops the message like a non-hex temperature.
+            if (!ParseHex(value.Substring(0, 2), out sensorNr)) return;
 
             var succeed = ParseHex(value.Substring(2, 3), out newValue);
 
@@ -401,9 +401,9 @@ namespace _LORLALORCore.Model
             LightLow = value[2] == '1';
             Plugged = value[3] == '1';
 
-            // The fifth character is parsed with the throwing overload. A non-hex character raises
-            // FormatException after the four lights have already been updated.
-            var chargeMode = int.Parse(value[4].ToString(System.Globalization.CultureInfo.InvariantCulture), NumberStyles.HexNumber);
+            // A non-hex fifth character drops the charge mode alone; the four lights are kept.
+            int chargeMode;
+            if (!ParseHex(value.Substring(4, 1), out chargeMode)) return;
 
             // Modes 0 and 2 mark a mode as Selected and 1 and 3 as On. Mode 4 only ever sets
             // emergency On. Mode 5 and above leave all three charge states as they were.
@@ -438,14 +438,13 @@ namespace _LORLALORCore.Model
         }
 
         /// <summary>
-        /// The first four characters are decimal HHMM. The fifth character is ignored. int.Parse
-        /// throws on non-digits, while an out-of-range time such as 25:00 only fails TryParse and
-        /// is skipped.
+        /// The first four characters are decimal HHMM. The fifth character is ignored. Non-digits
+        /// and an out-of-range time such as 25:00 are skipped.
         /// </summary>
         private void ProcessTime(string value)
         {
-            var hours = int.Parse(value.Substring(0, 2));
-            var min = int.Parse(value.Substring(2, 2));
+            int hours, min;
+            if (!int.TryParse(value.Substring(0, 2), out hours) || !int.TryParse(value.Substring(2, 2), out min)) return;
             DateTime newValue;
             // The date part comes from the current day and the parse uses the current culture, for
             // example "7:5" becomes today at 07:05.

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Reflection;
 
 namespace _LORLALORCore.Model
@@ -40,9 +41,12 @@ namespace _LORLALORCore.Model
 
         public override void DataUpdate(string data)
         {
-            // Parse number and data
-            Nr = ParseHex(data.Substring(0, 2));
-            ProcessDataUpdate(ParseHex(data.Substring(2, 3)));
+            // Parse number and data; a non-hex field drops the update
+            int nr, value;
+            if (!int.TryParse(data.Substring(0, 2), NumberStyles.HexNumber, NumberFormatInfo.InvariantInfo, out nr)
+                || !int.TryParse(data.Substring(2, 3), NumberStyles.HexNumber, NumberFormatInfo.InvariantInfo, out value)) return;
+            Nr = nr;
+            ProcessDataUpdate(value);
         }
 
         public override void ResetToDefault()

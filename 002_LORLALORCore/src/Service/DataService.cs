@@ -159,9 +159,8 @@ namespace _LORLALORCore.Service
 		}
 
 		/// <summary>
-		/// A write is complete once its echo appears in the received text. The callback then fires
-		/// each time a further chunk arrives that still contains the echo, because
-		/// _receivedCommandData keeps growing.
+		/// A write is complete once its echo appears in the received text. The echo is then taken
+		/// out, so later chunks do not call back again.
 		/// </summary>
 		private void ProcessWriteCommand(String data)
 		{
@@ -169,7 +168,7 @@ namespace _LORLALORCore.Service
 			if (_receivedCommandData.Contains(_sentCommand))
 			{
 				_receivedCommand = true;
-				_receivedBuffer = _receivedBuffer.Replace(_sentCommand, "");
+				_receivedCommandData = _receivedCommandData.Replace(_sentCommand, "");
 				_currentCallback(_batteryManagement, null);
 			}
 		}
@@ -1385,7 +1384,7 @@ namespace _LORLALORCore.Service
 		/// <summary>
 		/// Live data is split into tokens at CR or space, and only tokens of at least 6 characters
 		/// are processed. A shorter token keeps the delimiter and grows until it passes that
-		/// length.
+		/// length; a delimiter with no token before it is dropped.
 		/// </summary>
 		private void ProcessData(String pChar)
 		{
@@ -1420,7 +1419,7 @@ namespace _LORLALORCore.Service
 
 							_receivedData = String.Empty;
 						}
-						else
+						else if (_receivedData.Length > 0)
 						{
 							_receivedData += readChar;
 						}
