@@ -30,6 +30,12 @@ namespace BMS.Tests
 			_link.Connection.StartDiscovering();
 			Assert.True(discovered.WaitOne(3000));
 			var found = _link.Connection.Devices.Single();
+			// Found again in a new device list, the cable is still the device known before.
+			discovered.Reset();
+			_link.Connection.Reset();
+			_link.Connection.StartDiscovering();
+			Assert.True(discovered.WaitOne(3000));
+			Assert.NotSame(found, _link.Connection.Devices.Single());
 
 			Connection.WriteEEPROMDevice(found, "123", "123\\BMS");
 
@@ -43,11 +49,18 @@ namespace BMS.Tests
 		{
 			var cable = UnitLink.PlugIn("FT0001", "123\\BMS").Cable;
 			Assert.True(_link.Connect());
+			var disconnected = new ManualResetEvent(false);
+			_link.DataService.DetectDeviceDisconnection((bms, error) => disconnected.Set());
 
 			Connection.WriteEEPROM(new FTDI.FT232R_EEPROM_STRUCTURE { Manufacturer = "123", Description = "123\\OFFGRID" });
 
 			Assert.Equal("123", cable.Manufacturer);
 			Assert.Equal("123\\OFFGRID", cable.Description);
+
+			// Reading it back by device ends the open connection first, and says so.
+			Assert.Equal("123\\OFFGRID", Connection.ReadEEPROMDevice(_link.Connection.ConnectedDevice).Description);
+			Assert.Null(_link.Connection.ConnectedDevice);
+			Assert.True(disconnected.WaitOne(0));
 		}
 	}
 }

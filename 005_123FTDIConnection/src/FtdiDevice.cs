@@ -43,9 +43,9 @@ namespace _123FTDIConnection
         {
             if (ReferenceEquals(null, other)) return false;
             if (ReferenceEquals(this, other)) return true;
-            // Unlike ==, this compares the wrapped info nodes, so == and Equals can disagree for
-            // the same pair.
-            return Equals(other.mFTDIDevice, mFTDIDevice);
+            // Like ==, this compares location and serial number, so a device wrapped again from a
+            // new device list equals the one already known.
+            return LocationId == other.LocationId && SerialNumber == other.SerialNumber;
         }
 
         public override bool Equals(object obj)
@@ -58,8 +58,8 @@ namespace _123FTDIConnection
 
         public override int GetHashCode()
         {
-            // Hashes the wrapped node, consistent with Equals but not with ==.
-            return (mFTDIDevice != null ? mFTDIDevice.GetHashCode() : 0);
+            // Hashes what Equals and == compare.
+            return LocationId ^ (SerialNumber != null ? SerialNumber.GetHashCode() : 0);
         }
     }
 }

@@ -157,9 +157,8 @@ namespace _123FTDIConnection
                             var toRemove = new List<Device>();
                             foreach (var dev in Devices)
                             {
-                                // Only 232R and 2232 devices are checked for removal, although BM
-                                // devices are also added below.
-                                if (dev.Type == (FTDI.FT_DEVICE.FT_DEVICE_232R).ToString() || dev.Type == (FTDI.FT_DEVICE.FT_DEVICE_2232).ToString())
+                                // The 232R, BM and 2232 devices added below are checked for removal.
+                                if (dev.Type == (FTDI.FT_DEVICE.FT_DEVICE_232R).ToString() || dev.Type == (FTDI.FT_DEVICE.FT_DEVICE_BM).ToString() || dev.Type == (FTDI.FT_DEVICE.FT_DEVICE_2232).ToString())
                                 {
                                     if (!DeviceAvailable(dev.SerialNumber, ftdiDeviceList))
                                     {
@@ -331,8 +330,8 @@ namespace _123FTDIConnection
         }
 
         /// <summary>
-        /// Clearing ReadFromDevice makes the reader loop leave on its next wake, within about 100
-        /// ms.
+        /// Clearing ReadFromDevice and the worker makes the reader loop leave on its next wake,
+        /// within about 100 ms, even when a new connection has started its own reader by then.
         /// </summary>
         public override void Disconnect(Device pDevice)
         {
@@ -404,15 +403,16 @@ namespace _123FTDIConnection
 
         /// <summary>
         /// Background loop: wakes on the driver's data event or every 100 ms, reads whatever is
-        /// buffered and raises it as characters.
+        /// buffered and raises it as characters. It runs while it is the connection's current
+        /// worker.
         /// </summary>
         private void ReadData(object pSender, DoWorkEventArgs pEventArgs)
         {
             uint numBytesRead = 0;
-            while (ReadFromDevice)
+            while (ReadFromDevice && pSender == mDataReceivedHandler)
             {
                 mDataReceivedEvent.WaitOne(100, false);
-                if (!ReadFromDevice)
+                if (!ReadFromDevice || pSender != mDataReceivedHandler)
                 {
                     break;
                 }
@@ -433,14 +433,19 @@ namespace _123FTDIConnection
                     {
                         // In the event that an error occurs, simulate the disconnection of the device
                         ErrorCounter = 0;
-                        InvokeDebugMessageEvent("DeviceConnection: FT_IO_ERROR: " + ConnectedDevice.Description);
                         var lLostConnection = ConnectedDevice;
+                        // Another thread has disconnected in the meantime: nothing is left to lose.
+                        if (lLostConnection == null)
+                        {
+                            break;
+                        }
+                        InvokeDebugMessageEvent("DeviceConnection: FT_IO_ERROR: " + lLostConnection.Description);
                         // Removed from Devices before Disconnect so the next poll rediscovers it
                         // as newly plugged in if it is still present.
-                        Devices.Remove(ConnectedDevice);
+                        Devices.Remove(lLostConnection);
                         // Disconnect takes Lock here; in this method the lock is not already held
                         // when it does.
-                        Disconnect(ConnectedDevice);
+                        Disconnect(lLostConnection);
 
                         InvokeDeviceUnpluggedEvent(lLostConnection);
                         DoUpdateDevices = true;
@@ -461,19 +466,19 @@ namespace _123FTDIConnection
                     // Read from FTDI receive buffer
                     Status = Ftdi.Read(dataBuffer, numBytesRead, ref numBytes);
 
-                    // Bytes above 127 decode as '?'.
-                    char[] chars = System.Text.Encoding.ASCII.GetChars(dataBuffer);
+                    // Only the bytes read count. Bytes above 127 decode as '?'.
+                    char[] chars = System.Text.Encoding.ASCII.GetChars(dataBuffer, 0, (int)numBytes);
                     string lData = ParseData(chars);
                     
                     InvokeCharacterReceivedEvent(lData);
                 }
             }
-            if (mDataReceivedHandler != null)
+            if (pSender == mDataReceivedHandler)
             {
                 mDataReceivedHandler.Dispose();
                 mDataReceivedHandler = null;
-                // Also disposes the worker on exit, so Disconnect and this path may both try;
-                // whichever runs second sees null.
+                // Also disposes its own worker on exit, so Disconnect and this path may both try;
+                // whichever runs second sees null. A newer reader's worker is left alone.
                 pEventArgs.Cancel = true;
             }
         }
@@ -506,7 +511,7 @@ namespace _123FTDIConnection
         }
 
         /// <summary>
-        /// Closes any open connection first, then opens by serial number; the handle is always
+        /// Disconnects any open connection first, then opens by serial number; the handle is always
         /// closed on return, so a prior connection stays closed.
         /// </summary>
         public FTDI.FT232R_EEPROM_STRUCTURE ReadEEPROMDevice(Device pDevice)
@@ -515,7 +520,7 @@ namespace _123FTDIConnection
             {
                 if (ConnectedDevice != null)
                 {
-                    Ftdi.Close();
+                    Disconnect(ConnectedDevice);
                 }
                 // Returns null for a device not in the current list, and for any open or read
                 // failure.
@@ -554,7 +559,7 @@ namespace _123FTDIConnection
             {
                 if (ConnectedDevice != null)
                 {
-                    Ftdi.Close();
+                    Disconnect(ConnectedDevice);
                 }
                 // Only 232R EEPROMs are rewritten; other types return silently after the close
                 // above.
@@ -603,10 +608,10 @@ namespace _123FTDIConnection
 
         public override void CyclePort(Device pDevice)
         {
+            // Cycles through the shared handle while it is still open; Disconnect then closes it.
+            Status = Ftdi.CyclePort();
             Disconnect(pDevice);
             Devices.Remove(pDevice);
-            // Cycles through the shared handle, which Disconnect has just closed.
-            Status = Ftdi.CyclePort();
         }
 
 
