@@ -24,15 +24,20 @@ namespace BMS.Tests
 		{
 			var unit = UnitLink.PlugIn("FT0001", "123\\BMS");
 			Assert.True(_link.Connect());
-			var settings = new SettingsViewModel(_link.DataService) { BatteryManagement = _link.BatteryManagement };
+			var settings = new SettingsViewModel(_link.DataService);
 			var changed = new ManualResetEvent(false);
+			var refreshed = false;
 			settings.PropertyChanged += (sender, e) =>
 			{
 				if (e.PropertyName == "MaxCellVoltage")
 				{
 					changed.Set();
 				}
+				refreshed |= e.PropertyName == "";
 			};
+			// The tab's fields all read the model, so taking a model refreshes every one of them.
+			settings.BatteryManagement = _link.BatteryManagement;
+			Assert.True(refreshed);
 			unit.Echo = false;
 
 			settings.MaxCellVoltage = 3.65;

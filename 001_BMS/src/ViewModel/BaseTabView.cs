@@ -53,6 +53,8 @@ namespace BMS.ViewModel {
 
 				_batteryManagement = value;
 				_batteryManagement.PropertyChanged += OnBatteryManagementPropertyChanged;
+				// Every property here reads the model, so the empty name refreshes all of them.
+				this.RaisePropertyChanged(string.Empty);
 			}
 		}
 

@@ -979,6 +979,12 @@ namespace BMS.ViewModel
 
         public override void Cleanup()
         {
+            // Detached so the model no longer pushes values into this view model.
+            if (_batteryManagement != null)
+            {
+                _batteryManagement.PropertyChanged -= OnCalibrationSettingsPropertyChanged;
+                _batteryManagement.CalibrationSettings.PropertyChanged -= OnCalibrationSettingsPropertyChanged;
+            }
             base.Cleanup();
         }
     }

@@ -57,6 +57,9 @@ namespace BMS.Views
 
         private void DisplayStatusMessage(StatusMessage statusMessage)
         {
+            // The time is stamped before the message is taken, so the timer thread never sees the
+            // new message with the old message's time.
+            _statusMessageTime = DateTime.Now;
             _statusMessage = statusMessage;
             
 			DispatcherHelper.CheckBeginInvokeOnUI(() =>
@@ -64,10 +67,6 @@ namespace BMS.Views
 	            lblStatus.Visibility = System.Windows.Visibility.Visible;
 	            lblStatus.Content = statusMessage.Text;
 	            lblStatus.Foreground = statusMessage.IsError ? new SolidColorBrush(System.Windows.Media.Colors.Red) : new SolidColorBrush(System.Windows.Media.Colors.White);
-	            
-	            // The time is stamped in the UI callback, so the 3-second window starts when the
-	            // label actually shows.
-	            _statusMessageTime = DateTime.Now;
             });
         }
     }

@@ -12,7 +12,7 @@ namespace BMS.Views
 
     public partial class SwitchViews : UserControl
     {
-        public static readonly DependencyProperty OtherSelectedProperty = DependencyProperty.Register("OtherSelected", typeof (bool), typeof (SwitchViews), new PropertyMetadata(false, null));
+        public static readonly DependencyProperty OtherSelectedProperty = DependencyProperty.Register("OtherSelected", typeof (bool), typeof (SwitchViews), new PropertyMetadata(false, OnOtherSelectedChanged));
 
         public SwitchViews()
         {
@@ -20,8 +20,15 @@ namespace BMS.Views
 
             if (OtherSelected)
             {
-                imgState.Source = new BitmapImage(new Uri("/LORLALOR;component/Images/switch_settings.png"));
+                imgState.Source = new BitmapImage(new Uri("/LORLALOR;component/Images/switch_settings.png", UriKind.Relative));
             }
+        }
+
+        private static void OnOtherSelectedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            // A value set after construction, by markup or a binding, switches the image too.
+            var view = (SwitchViews)d;
+            view.imgState.Source = (bool)e.NewValue ? new BitmapImage(new Uri("/LORLALOR;component/Images/switch_settings.png", UriKind.Relative)) : null;
         }
 
         public bool OtherSelected
