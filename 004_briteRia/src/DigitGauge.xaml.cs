@@ -16,6 +16,7 @@ namespace _briteRia
         private char _degreeSymbol = '°';
         private bool _resetPointerOnStartUp = true;
         private string _appliedLayout;
+        private int _appliedLength;
 
         /// <summary>
         /// The dim labels at opacity 0.15 in the XAML draw the unlit segments behind each lit one.
@@ -223,6 +224,10 @@ namespace _briteRia
         private void OnFormatChanged(string newFormat)
         {
             int position;
+            // The dots are cleared first, so a format without a dot shows none.
+            lblDot1.Visibility = Visibility.Collapsed;
+            lblDot2.Visibility = Visibility.Collapsed;
+            lblDot3.Visibility = Visibility.Collapsed;
             if (newFormat.Contains("."))
             {
                 // position counts the characters from the dot to the end of the format, the dot
@@ -230,10 +235,6 @@ namespace _briteRia
                 // lblDot2. For "0.000" it is 4, giving lblDot1. Any other position shows no dot.
                 position = newFormat.Length - (newFormat.IndexOf('.'));
                 newFormat = newFormat.Replace(".", "");
-
-                lblDot1.Visibility = Visibility.Collapsed;
-                lblDot2.Visibility = Visibility.Collapsed;
-                lblDot3.Visibility = Visibility.Collapsed;
 
                 switch (position)
                 {
@@ -252,7 +253,7 @@ namespace _briteRia
             // ChangeLeftMargin moves labels relative to where they already are, so the shifts
             // below must run once per layout. The key is the dot-less format joined with the bool
             // text of ShowSign. An unchanged key returns here, before the shifts are applied
-            // again.
+            // again; a new key first undoes the shifts of the layout before it.
             var layoutKey = newFormat + ShowSign;
             if (layoutKey == _appliedLayout) return;
             _appliedLayout = layoutKey;
@@ -266,6 +267,25 @@ namespace _briteRia
             }
 
             var leftMargin = 31;
+
+            // The previous layout's shifts are moved back and the unlit ghosts it hid are shown
+            // again, so each layout starts from the unshifted labels.
+            var undo = _appliedLength == 1 ? 2 * leftMargin : (_appliedLength == 2 ? leftMargin : 0);
+            ChangeLeftMargin(lblDot3, undo);
+            ChangeLeftMargin(lblDotBack3, undo);
+            ChangeLeftMargin(lblDigits3, undo);
+            ChangeLeftMargin(lblDigitsBack3, undo);
+            if (_appliedLength == 2)
+            {
+                ChangeLeftMargin(lblDot2, leftMargin);
+                ChangeLeftMargin(lblDot2Back, leftMargin);
+                ChangeLeftMargin(lblDigits2, leftMargin);
+                ChangeLeftMargin(lblDigitsBack2, leftMargin);
+            }
+            lblDigitsBack0.Visibility = Visibility.Visible;
+            lblDigitsBack1.Visibility = Visibility.Visible;
+            lblDigitsBack2.Visibility = Visibility.Visible;
+            _appliedLength = lenght;
 
             if (lenght == 1)
             {
@@ -336,6 +356,17 @@ namespace _briteRia
             converted = converted.Replace(".", "");
 
             lblDigits3.Visibility = Visibility.Visible;
+
+            // More digits than the four slots hold show as dashes, so no earlier reading stays up
+            // as if it were current.
+            if (converted.Length > 4)
+            {
+                lblDigits0.Visibility = Visibility.Visible;
+                lblDigits1.Visibility = Visibility.Visible;
+                lblDigits2.Visibility = Visibility.Visible;
+
+                lblDigits0.Content = lblDigits1.Content = lblDigits2.Content = lblDigits3.Content = "- ";
+            }
 
             if (converted.Length == 4)
             {
@@ -409,6 +440,9 @@ namespace _briteRia
                 }
 
 
+                // The sign label is shown again, as a disconnect hides it.
+                labelSing.Visibility = Visibility.Visible;
+
                 // Readings with a magnitude under 0.5 show no sign at all, so a value that rounds
                 // to zero never shows +0 or -0.
                 if (Math.Abs(newValue) < 0.5)
@@ -417,7 +451,7 @@ namespace _briteRia
                 }
                 else
                 {
-                    labelSing.Content = newValue > 0.5 ? "+ " : "- ";
+                    labelSing.Content = newValue > 0 ? "+ " : "- ";
                 }
 
             }
@@ -444,9 +478,8 @@ namespace _briteRia
             pointer.lblPlusBack.Visibility = sign ? Visibility.Visible : Visibility.Collapsed;
 
             // Turning on ShowSign moves every digit and dot 30 pixels left and narrows the border
-            // by the same amount. Each change shifts from the current margins, not from the XAML
-            // values.
-            var leftMargin = 30;
+            // by the same amount; turning it off moves them back and widens the border again.
+            var leftMargin = sign ? 30 : -30;
 
             pointer.ChangeLeftMargin(pointer.lblDot1, -leftMargin);
             pointer.ChangeLeftMargin(pointer.lblDot1Back, -leftMargin);
