@@ -38,12 +38,20 @@ namespace _LORLALORCore.Model
         }
 
         /// <summary>
-        /// MemberwiseClone would share the two lists, so both are rebuilt to keep edits to the copy
-        /// off the original. The shared Properties array is read-only in use.
+        /// The copy is a new instance, so it has none of this one's change listeners; the scale
+        /// and the ten points are taken over, and both lists are rebuilt to keep edits to the copy
+        /// off the original.
         /// </summary>
         public CalibrationSettings Copy()
         {
-            var copy = (CalibrationSettings) MemberwiseClone();
+            var copy = new CalibrationSettings();
+            foreach (var property in Properties)
+            {
+                if (property.PropertyType == typeof(int))
+                {
+                    property.SetValue(copy, property.GetValue(this, null), null);
+                }
+            }
             copy.CurrentMatrix = new List<int>();
             
             foreach (int i in CurrentMatrix)
