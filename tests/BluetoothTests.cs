@@ -111,7 +111,8 @@ namespace BMS.Tests
 			remote.DropLink();
 
 			Assert.True(disconnected.WaitOne(3000));
-			Assert.Null(_link.Connection.ConnectedDevice);
+			// The connection lets go of the device just after the callback.
+			Assert.True(UnitLink.WaitFor(() => _link.Connection.ConnectedDevice == null));
 		}
 	}
 }

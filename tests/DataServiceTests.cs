@@ -225,7 +225,8 @@ namespace BMS.Tests
 			unit.Cable.Unplug();
 
 			Assert.True(disconnected.WaitOne(3000));
-			Assert.Null(_link.Connection.ConnectedDevice);
+			// The connection lets go of the device just after the callback.
+			Assert.True(UnitLink.WaitFor(() => _link.Connection.ConnectedDevice == null));
 			Assert.Empty(_link.Connection.Devices);
 		}
 	}
