@@ -11,6 +11,16 @@ namespace BMS.Views
         {
             InitializeComponent();
         }
+        /// <summary>
+        /// The user's close only hides the window, so F8 can show it again; the application's
+        /// shutdown ignores the cancel and closes it.
+        /// </summary>
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
+        {
+            e.Cancel = true;
+            Hide();
+            base.OnClosing(e);
+        }
         public void HandleNewText(string pText)
         {
             this.edDebug.AppendText(pText + Environment.NewLine);
