@@ -43,9 +43,9 @@ namespace _123FTDIConnection
         {
             if (ReferenceEquals(null, other)) return false;
             if (ReferenceEquals(this, other)) return true;
-            // Like ==, this compares location and serial number, so a device wrapped again from a
-            // new device list equals the one already known.
-            return LocationId == other.LocationId && SerialNumber == other.SerialNumber;
+            // The same as ==, so a device wrapped again from a new device list equals the one
+            // already known.
+            return this == other;
         }
 
         public override bool Equals(object obj)
