@@ -47,7 +47,8 @@ namespace BMS.Tests
 			unit.Cable.Send("VMAX=3.65\r");
 			Assert.True(changed.WaitOne(3000));
 			Assert.Equal(3.65, settings.MaxCellVoltage);
-			Assert.Equal(BatteryManagementState.Connected, _link.BatteryManagement.State);
+			// The model takes the value before the callback sets the state back.
+			Assert.True(UnitLink.WaitFor(() => _link.BatteryManagement.State == BatteryManagementState.Connected));
 		}
 
 		[Fact]
