@@ -16,9 +16,9 @@ namespace _zenteRo
 	public abstract class DeviceConnection : BaseObject
 	{
 		/// <summary>
-		/// Despite its name this is a UTF-8 encoder, shared by every connection subclass.
+		/// A UTF-8 encoder, shared by every connection subclass.
 		/// </summary>
-		protected static readonly UTF8Encoding _asciiEncoding = new UTF8Encoding();
+		protected static readonly UTF8Encoding _utf8Encoding = new UTF8Encoding();
 
 		private EConnectionState _state;
 
