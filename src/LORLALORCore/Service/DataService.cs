@@ -135,7 +135,7 @@ namespace _LORLALORCore.Service
 		/// WriteCommand right away, so incoming characters are routed to ProcessWriteCommand before
 		/// the write happens.
 		/// </summary>
-		private void WriteAsyncCommand2(String command, Action<BatteryManagement, Exception> callback)
+		private void WriteAsyncCommand(String command, Action<BatteryManagement, Exception> callback)
 		{
 			_currentCallback = callback;
 			_batteryManagement.State = BatteryManagementState.WriteCommand;
@@ -278,7 +278,7 @@ namespace _LORLALORCore.Service
 			_batteryManagement.State = BatteryManagementState.ReadingSetting;
 			_currentCallback = callback;
 			_readSettingName = ReadSettingNames.DischargeRestart;
-			WriteCommand("\r1B0>\r", callback);
+			WriteCommand("\r" + _dischargeRestartAddress + ">" + "\r", callback);
 		}
 
 		public void ReadChargeRestart(Action<BatteryManagement, Exception> callback)
@@ -286,7 +286,7 @@ namespace _LORLALORCore.Service
 			_batteryManagement.State = BatteryManagementState.ReadingSetting;
 			_currentCallback = callback;
 			_readSettingName = ReadSettingNames.ChargeRestart;
-			WriteCommand("\r1C0>\r", callback);
+			WriteCommand("\r" + _chargeRestartAddress + ">" + "\r", callback);
 		}	
 
 		public void ParseDeviceTime(Action<BatteryManagement, Exception> callback)
@@ -421,7 +421,7 @@ namespace _LORLALORCore.Service
 			switch (i)
 			{
 				case 0:
-					Boolean Version = ParseVersion(data);
+					ParseVersion(data);
 					_readSettingIndex++;
 					WriteCommand(_chargeAlgorithmAddress);
 					break;
@@ -543,78 +543,67 @@ namespace _LORLALORCore.Service
 					// The scale number is parsed as decimal, unlike the other calibration values,
 					// which are parsed as hex. A reply such as "1A" would throw a FormatException
 					// here.
-					int currentMeterScaleNr = Int32.Parse(data);
-					_batteryManagement.CalibrationSettings.CurrentMeterScaleNr = currentMeterScaleNr;
+					_batteryManagement.CalibrationSettings.CurrentMeterScaleNr = Int32.Parse(data);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCurrent0);
 					break;
 
 				case 20:
-					int current0 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Current0 = current0;
+					_batteryManagement.CalibrationSettings.Current0 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCurrent25);
 					break;
 
 				case 21:
-					int current25 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Current25 = current25;
+					_batteryManagement.CalibrationSettings.Current25 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCurrent50);
 					break;
 
 				case 22:
-					int current50 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Current50 = current50;
+					_batteryManagement.CalibrationSettings.Current50 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCurrent75);
 					break;
 
 				case 23:
-					int current75 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Current75 = current75;
+					_batteryManagement.CalibrationSettings.Current75 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCurrent100);
 					break;
 
 				case 24:
-					int current100 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Current100 = current100;
+					_batteryManagement.CalibrationSettings.Current100 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCapacity0);
 					break;
 
 				case 25:
-					int capacity0 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Capacity0 = capacity0;
+					_batteryManagement.CalibrationSettings.Capacity0 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCapacity25);
 					break;
 
 				case 26:
-					int capacity25 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Capacity25 = capacity25;
+					_batteryManagement.CalibrationSettings.Capacity25 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCapacity50);
 					break;
 
 				case 27:
-					int capacity50 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Capacity50 = capacity50;
+					_batteryManagement.CalibrationSettings.Capacity50 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCapacity75);
 					break;
 
 				case 28:
-					int capacity75 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Capacity75 = capacity75;
+					_batteryManagement.CalibrationSettings.Capacity75 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCapacity100);
 					break;
 
                 case 29:
-					int capacity100 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Capacity100 = capacity100;
+					_batteryManagement.CalibrationSettings.Capacity100 = Int32.Parse(data, NumberStyles.HexNumber);
 
 					// IopSerie products stop after the calibration table. The restart thresholds
 					// are only read on other product types.
@@ -625,21 +614,19 @@ namespace _LORLALORCore.Service
 					else
 					{
 						_readSettingIndex++;
-						WriteCommand("\r1B0>\r");
+						WriteCommand("\r" + _dischargeRestartAddress + ">" + "\r");
 					}
 
 					break;
 
 				case 30:
-					int dischargeRestart = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.DischargeRestart = dischargeRestart;
+					_batteryManagement.DischargeRestart = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
-					WriteCommand("\r1C0>\r");
+					WriteCommand("\r" + _chargeRestartAddress + ">" + "\r");
 					break;
 
 				case 31:
-					int chargeRestart = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.ChargeRestart = chargeRestart;
+					_batteryManagement.ChargeRestart = Int32.Parse(data, NumberStyles.HexNumber);
 					_currentCallback(_batteryManagement, null);
 					break;
 
@@ -657,78 +644,67 @@ namespace _LORLALORCore.Service
 			switch (i)
 			{
 				case 0:
-					int currentMeterScaleNr = Int32.Parse(data);
-					_batteryManagement.CalibrationSettings.CurrentMeterScaleNr = currentMeterScaleNr;
+					_batteryManagement.CalibrationSettings.CurrentMeterScaleNr = Int32.Parse(data);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCurrent0);
 					break;
 
 				case 1:
-					int current0 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Current0 = current0;
+					_batteryManagement.CalibrationSettings.Current0 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCurrent25);
 					break;
 
 				case 2:
-					int current25 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Current25 = current25;
+					_batteryManagement.CalibrationSettings.Current25 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCurrent50);
 					break;
 
 				case 3:
-					int current50 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Current50 = current50;
+					_batteryManagement.CalibrationSettings.Current50 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCurrent75);
 					break;
 
 				case 4:
-					int current75 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Current75 = current75;
+					_batteryManagement.CalibrationSettings.Current75 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCurrent100);
 					break;
 
 				case 5:
-					int current100 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Current100 = current100;
+					_batteryManagement.CalibrationSettings.Current100 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCapacity0);
 					break;
 
 				case 6:
-					int capacity0 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Capacity0 = capacity0;
+					_batteryManagement.CalibrationSettings.Capacity0 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCapacity25);
 					break;
 
 				case 7:
-					int capacity25 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Capacity25 = capacity25;
+					_batteryManagement.CalibrationSettings.Capacity25 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCapacity50);
 					break;
 
 				case 8:
-					int capacity50 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Capacity50 = capacity50;
+					_batteryManagement.CalibrationSettings.Capacity50 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCapacity75);
 					break;
 
 				case 9:
-					int capacity75 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Capacity75 = capacity75;
+					_batteryManagement.CalibrationSettings.Capacity75 = Int32.Parse(data, NumberStyles.HexNumber);
 					_readSettingIndex++;
 					WriteCommand(_calibrationCapacity100);
 					break;
 
 				case 10:
-					int capacity100 = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.CalibrationSettings.Capacity100 = capacity100;
+					_batteryManagement.CalibrationSettings.Capacity100 = Int32.Parse(data, NumberStyles.HexNumber);
 					_currentCallback(_batteryManagement, null);
 					break;
 
@@ -742,39 +718,33 @@ namespace _LORLALORCore.Service
 		{
 			// Temperatures are stored with an offset of 275. For example, 0x0127 = 295 gives 295 -
 			// 275 = 20 °C. Replies below 275 give negative values.
-			Int32 intCell = -275 + Int32.Parse(data, NumberStyles.HexNumber);
-			_batteryManagement.MinCellTemperature = intCell;
+			_batteryManagement.MinCellTemperature = -275 + Int32.Parse(data, NumberStyles.HexNumber);
 		}
 
 		private void ParseMaxCellTemperature(String data)
 		{
-			Int32 intCell = -275 + Int32.Parse(data, NumberStyles.HexNumber);
-			_batteryManagement.MaxCellTemperature = intCell;
+			_batteryManagement.MaxCellTemperature = -275 + Int32.Parse(data, NumberStyles.HexNumber);
 		}
 
 		private void ParseRechargeVoltage(String data)
 		{
 			// 0.005 V per count. For example, 0x02BC = 700 gives 3.5 V.
-			Double volt = 0.005 * Int32.Parse(data, NumberStyles.HexNumber);
-			_batteryManagement.RechargeTreshold = volt;
+			_batteryManagement.RechargeTreshold = 0.005 * Int32.Parse(data, NumberStyles.HexNumber);
 		}
 
 		private void ParseBypassVoltage(String data)
 		{
-			Double volt = 0.005 * Int32.Parse(data, NumberStyles.HexNumber);
-			_batteryManagement.BypassVoltage = volt;
+			_batteryManagement.BypassVoltage = 0.005 * Int32.Parse(data, NumberStyles.HexNumber);
 		}
 
 		private void ParseMinCellVoltage(String data)
 		{
-			Double volt = 0.005 * Int32.Parse(data, NumberStyles.HexNumber);
-			_batteryManagement.MinCellVoltage = volt;
+			_batteryManagement.MinCellVoltage = 0.005 * Int32.Parse(data, NumberStyles.HexNumber);
 		}
 
 		private void ParseMaxCellVoltage(String data)
 		{
-			Double volt = 0.005 * Int32.Parse(data, NumberStyles.HexNumber);
-			_batteryManagement.MaxCellVoltage = volt;
+			_batteryManagement.MaxCellVoltage = 0.005 * Int32.Parse(data, NumberStyles.HexNumber);
 		}
 
 		/// <summary>
@@ -939,10 +909,10 @@ namespace _LORLALORCore.Service
 			if (strVersion.Count() == 4)
 			{
 				_batteryManagement.Version = strVersion[0];
-				Int32 cellCapacity, VoltageScaleNr, currentSensorNr;
+				Int32 cellCapacity, voltageScaleNr, currentSensorNr;
 				Boolean success = Int32.TryParse(strVersion[1], out cellCapacity);
 				Boolean success1 = Int32.TryParse(strVersion[2], out currentSensorNr);
-				Boolean success2 = Int32.TryParse(strVersion[3], out VoltageScaleNr);
+				Boolean success2 = Int32.TryParse(strVersion[3], out voltageScaleNr);
 				if (success)
 				{
 					if (success1)
@@ -950,7 +920,7 @@ namespace _LORLALORCore.Service
 						if (success2)
 						{
 							_batteryManagement.CellCapacity = cellCapacity;
-							_batteryManagement.VoltageScaleNr = VoltageScaleNr;
+							_batteryManagement.VoltageScaleNr = voltageScaleNr;
 							_batteryManagement.CurrentSensorNr = currentSensorNr;
 							return true;
 						}
@@ -986,14 +956,12 @@ namespace _LORLALORCore.Service
 					break;
 
 				case ReadSettingNames.DischargeRestart:
-					int dischargeRestart = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.DischargeRestart = dischargeRestart;
+					_batteryManagement.DischargeRestart = Int32.Parse(data, NumberStyles.HexNumber);
 					_currentCallback(_batteryManagement, null);
 					break;
 
 				case ReadSettingNames.ChargeRestart:
-					int chargeRestart = Int32.Parse(data, NumberStyles.HexNumber);
-					_batteryManagement.ChargeRestart = chargeRestart;
+					_batteryManagement.ChargeRestart = Int32.Parse(data, NumberStyles.HexNumber);
 					_currentCallback(_batteryManagement, null);
 					break;
 
@@ -1114,8 +1082,7 @@ namespace _LORLALORCore.Service
 			Action<BatteryManagement, Exception> callback)
 		{
 			_batteryManagement.State = BatteryManagementState.WriteCommand;
-			String strCapacity = cellCapacity.ToString("000");
-			WriteCommand("SENS=" + currentSensorNr + ";AH=" + strCapacity + "\r", callback);
+			WriteCommand("SENS=" + currentSensorNr + ";AH=" + cellCapacity.ToString("000") + "\r", callback);
 		}
 
 		public void SetDischargeRestart(Int32 dischargeRestart,
@@ -1123,16 +1090,14 @@ namespace _LORLALORCore.Service
 		{
 			_batteryManagement.State = BatteryManagementState.WriteCommand;
 			// "X2" pads to two hex digits. Values above 255 produce longer strings.
-			String strDischargeRestart = dischargeRestart.ToString("X2");
-			WriteCommand("\r" + strDischargeRestart + ">1B0\r", callback);
+			WriteCommand("\r" + dischargeRestart.ToString("X2") + ">" + _dischargeRestartAddress + "\r", callback);
 		}
 
 		public void SetChargeRestart(Int32 chargeRestart,
 			Action<BatteryManagement, Exception> callback)
 		{
 			_batteryManagement.State = BatteryManagementState.WriteCommand;
-			String strChargeRestart = chargeRestart.ToString("X2");
-			WriteCommand("\r" + strChargeRestart + ">1C0\r", callback);
+			WriteCommand("\r" + chargeRestart.ToString("X2") + ">" + _chargeRestartAddress + "\r", callback);
 		}
 
 		public void SetChargingAlgorithm(ChargeAlgorithms chargeMode,
@@ -1212,45 +1177,38 @@ namespace _LORLALORCore.Service
 				return;
 			}
 			mLog.Trace("SetCalibrationSettings: command " + commandStr);
-			WriteAsyncCommand2(commandStr, callback);
+			WriteAsyncCommand(commandStr, callback);
 		}
 
 		public void SetCurrentAnalogMeter(Int32 newValue, Action<BatteryManagement, Exception> callback)
 		{
 			_batteryManagement.State = BatteryManagementState.WriteCommand;
-			String valueHex = newValue.ToString("X2");
-			String commandStr = valueHex + ">" + "I" + "\r";
-			WriteCommand(commandStr, callback);
+			WriteCommand(newValue.ToString("X2") + ">" + "I" + "\r", callback);
 		}
 
 		public void SetCapacityAnalogMeter(Int32 newValue, Action<BatteryManagement, Exception> callback)
 		{
 			_batteryManagement.State = BatteryManagementState.WriteCommand;
-			String valueHex = newValue.ToString("X2");
-			String commandStr = valueHex + ">" + "C" + "\r";
-			WriteCommand(commandStr, callback);
+			WriteCommand(newValue.ToString("X2") + ">" + "C" + "\r", callback);
 		}
 
 		public void SetDeviceTime(DateTime time, Action<BatteryManagement, Exception> callback)
 		{
 			_batteryManagement.State = BatteryManagementState.WriteCommand;
 			// Only hours and minutes are sent; the date and seconds are dropped.
-			String timeStr = time.ToString("HH:mm");
-			WriteCommand("TR=" + timeStr + "\r", callback);
+			WriteCommand("TR=" + time.ToString("HH:mm") + "\r", callback);
 		}
 
 		public void SetChargeStartTime(DateTime time, Action<BatteryManagement, Exception> callback)
 		{
 			_batteryManagement.State = BatteryManagementState.WriteCommand;
-			String timeStr = time.ToString("HH:mm");
-			WriteCommand("T1=" + timeStr + "\r", callback);
+			WriteCommand("T1=" + time.ToString("HH:mm") + "\r", callback);
 		}
 
 		public void SetChargeStopTime(DateTime time, Action<BatteryManagement, Exception> callback)
 		{
 			_batteryManagement.State = BatteryManagementState.WriteCommand;
-			String timeStr = time.ToString("HH:mm");
-			WriteCommand("T2=" + timeStr + "\r", callback);
+			WriteCommand("T2=" + time.ToString("HH:mm") + "\r", callback);
 		}
 
 		public void SetMaxChargeCurrent(MaxChargeCurrent maxChargeCurrent,
@@ -1259,16 +1217,14 @@ namespace _LORLALORCore.Service
 			_batteryManagement.State = BatteryManagementState.WriteCommand;
 			// The command sends the first letter of the enum name, so these names must keep
 			// starting with the device letter code. For example, B40 sends "MAX=B".
-			Char maxCurrentHex = maxChargeCurrent.ToString().First();
-			WriteCommand("MAX=" + maxCurrentHex + "\r", callback);
+			WriteCommand("MAX=" + maxChargeCurrent.ToString().First() + "\r", callback);
 		}
 
 		public void SetMinChargeCurrent(MinChargeCurrent minChargeCurrent,
 			Action<BatteryManagement, Exception> callback)
 		{
 			_batteryManagement.State = BatteryManagementState.WriteCommand;
-			Char minCurrentHex = minChargeCurrent.ToString().First();
-			WriteCommand("MIN=" + minCurrentHex + "\r", callback);
+			WriteCommand("MIN=" + minChargeCurrent.ToString().First() + "\r", callback);
 		}
 
 		public void SetMaxCellVoltage(Double voltage, Action<BatteryManagement, Exception> callback)
@@ -1295,15 +1251,13 @@ namespace _LORLALORCore.Service
 		{
 			_batteryManagement.State = BatteryManagementState.WriteCommand;
 			// The sign is always written. For example, 5 becomes "+05" and -10 becomes "-10".
-			String command = "TMIN=" + celsius.ToString("+00;-00;+00") + "\r";
-			WriteCommand(command, callback);
+			WriteCommand("TMIN=" + celsius.ToString("+00;-00;+00") + "\r", callback);
 		}
 
 		public void SetMaxCellTemperature(Int32 celsius, Action<BatteryManagement, Exception> callback)
 		{
 			_batteryManagement.State = BatteryManagementState.WriteCommand;
-			String command = "TMAX=" + celsius.ToString("+00;-00;+00") + "\r";
-			WriteCommand(command, callback);
+			WriteCommand("TMAX=" + celsius.ToString("+00;-00;+00") + "\r", callback);
 		}
 
 		private void WriteVoltage(String command, Double voltage, Action<BatteryManagement, Exception> callback)
@@ -1311,8 +1265,7 @@ namespace _LORLALORCore.Service
 			_batteryManagement.State = BatteryManagementState.WriteCommand;
 			// Invariant culture makes the decimal separator a dot on every system. For example,
 			// 3.456 becomes "3.46".
-			String minVoltageString = command + "=" + String.Format(CultureInfo.InvariantCulture, "{0:0.00}", voltage) + "\r";
-			WriteCommand(minVoltageString, callback);
+			WriteCommand(command + "=" + String.Format(CultureInfo.InvariantCulture, "{0:0.00}", voltage) + "\r", callback);
 		}
 
 		#endregion
@@ -1329,12 +1282,12 @@ namespace _LORLALORCore.Service
 				if (_connectedDevice == null)
 				{
 					// The device is connected at 2400 baud.
-					DeviceConnection.Connect(device, 2400, 16, true);
+					DeviceConnection.Connect(device, BatteryManagement.BaudRate, BatteryManagement.Latency, true);
 				}
 			}
 		}
 
-		private void OnDeviceConnectedEvent(_zenteRo.Device device)
+		private void OnDeviceConnectedEvent(Device device)
 		{
 			_connectedDevice = device;
 		}
@@ -1343,7 +1296,7 @@ namespace _LORLALORCore.Service
 		/// The receive handler is only attached once the connection is ready; the callback passed
 		/// to StartDiscovering then reports the connection.
 		/// </summary>
-		private void OnReadyToReceiveData(_zenteRo.Device pdevice)
+		private void OnReadyToReceiveData(Device pDevice)
 		{
 			_batteryManagement.Connected = true;
 			_lastTimeDataReceived = DateTime.Now;
@@ -1351,7 +1304,7 @@ namespace _LORLALORCore.Service
 			_currentCallback(_batteryManagement, null);
 		}
 
-		private void OnDeviceDisconnectedEvent(_zenteRo.Device pDevice)
+		private void OnDeviceDisconnectedEvent(Device pDevice)
 		{
 			// Ignores disconnects for other devices, and ignores them entirely when no disconnect
 			// callback has been registered.
