@@ -73,7 +73,7 @@ namespace _LORLALORCore.Model
             State = BatteryManagementState.Idle;
             CalibrationSettings = new CalibrationSettings();
 
-            // The input range is symmetric around zero because ProcessTotalCapacity applies the
+            // The input range is symmetric around zero because ProcessTotalCurrent applies the
             // sign before calling SetInputValue. The -400..400 output range matches the case 4
             // scale chosen there.
             TotalCurrent = new DoubleParameter
@@ -234,7 +234,7 @@ namespace _LORLALORCore.Model
                 switch (segment)
                 {
                     case 0:
-                        ProcessTotalCapacity(value);
+                        ProcessTotalCurrent(value);
                         break;
                     case 1:
                         // Cell voltages are the only segments parsed inside the parameter itself.
@@ -271,7 +271,7 @@ namespace _LORLALORCore.Model
         /// </summary>
         private void ProcessTemperature(string value, bool isMin)
         {
-            int newValue=0;
+            int newValue;
             int sensorNr;
 
             // A non-hex sensor field drops the message like a non-hex temperature.
@@ -296,16 +296,15 @@ namespace _LORLALORCore.Model
         }
 
         /// <summary>
-        /// Despite its name, this decodes the current message. Value layout: one hex digit for the
-        /// sensor number, a sign character, then three hex digits of magnitude. Example: "2+0FA"
-        /// sets sensor 2 (range ±200) and input +250.
+        /// Decodes the current message. Value layout: one hex digit for the sensor number, a sign
+        /// character, then three hex digits of magnitude. Example: "2+0FA" sets sensor 2 (range
+        /// ±200) and input +250.
         /// </summary>
-        private void ProcessTotalCapacity(string value)
+        private void ProcessTotalCurrent(string value)
         {
-            var currentSensorNr = CurrentSensorNr;
+            int currentSensorNr;
 
-            // On a parse failure TryParse still overwrites the local with 0, but the early return
-            // keeps CurrentSensorNr unchanged.
+            // On a parse failure the early return keeps CurrentSensorNr unchanged.
             var succeed = ParseHex(value.Substring(0, 1), out currentSensorNr);
 
             if (!succeed) return;

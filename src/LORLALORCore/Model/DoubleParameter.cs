@@ -144,8 +144,7 @@ namespace _LORLALORCore.Model
         public override void DataUpdate(string data)
         {
             // parse hex values to dec
-            float dd = int.Parse(data, NumberStyles.HexNumber);
-            ProcessDataUpdate(dd);
+            ProcessDataUpdate(int.Parse(data, NumberStyles.HexNumber));
         }
 
         public override void ProcessDataUpdate(double inputValue)

@@ -12,7 +12,7 @@ namespace _LORLALORCore.Model
         /// Hides the base Properties so the list is taken from this type's own properties,
         /// including Nr.
         /// </summary>
-        public PropertyInfo[] Properties { get; set; }
+        public new PropertyInfo[] Properties { get; set; }
 
         private int _nr;
 
