@@ -29,7 +29,7 @@ namespace BMS
             ProductType = EProductType.BMS;
 
 			// prevents from bad COM port power off on Win8
-			var hwnd = new HwndSource(new HwndSourceParameters());
+			new HwndSource(new HwndSourceParameters());
 		}
 
 		void App_Startup(object sender, StartupEventArgs e)

@@ -11,8 +11,8 @@ namespace BMS
         public CalibrationInputView()
         {
             this.InitializeComponent();
-            this.tbValue.TextChanged += new TextChangedEventHandler(tbValue_TextChanged);
-            this.tbValue.GotFocus += new RoutedEventHandler(tbValue_GotFocus);
+            this.tbValue.TextChanged += tbValue_TextChanged;
+            this.tbValue.GotFocus += tbValue_GotFocus;
         }
 
         public int Value
@@ -58,9 +58,9 @@ namespace BMS
 
 
         public static readonly DependencyProperty PercentageProperty =
-            DependencyProperty.Register("Percentage", typeof(string), typeof(CalibrationInputView), new PropertyMetadata("0", OnStatePropertyChanged));
+            DependencyProperty.Register("Percentage", typeof(string), typeof(CalibrationInputView), new PropertyMetadata("0", OnPercentagePropertyChanged));
 
-        private static void OnStatePropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
+        private static void OnPercentagePropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
             var ci = sender as CalibrationInputView;
             if (ci != null)
@@ -82,7 +82,7 @@ namespace BMS
             this.tbValue.SelectAll();
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void UpButton_Click(object sender, RoutedEventArgs e)
         {
             // Upper limit for the up button: 49 becomes 50, and 50 stays 50.
             if (Value < 50)
@@ -91,7 +91,7 @@ namespace BMS
             }
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void DownButton_Click(object sender, RoutedEventArgs e)
         {
             if (Value > 0)
             {

@@ -585,7 +585,7 @@ namespace BMS.ViewModel
                             case 2:
                                 switch (value)
                                 {
-                                    case "50 (eff. consumed current)":
+                                    case "50" + _nonRegenOffGridText:
                                         newValue = 0;
                                         break;
                                     case "100A" + _nonRegenOffGridText:

@@ -31,14 +31,14 @@ namespace BMS.ViewModel {
         /// CurrentValue on either side stops updates without a compile error.
         /// </summary>
         private void OnPropertyChanged(object sender, PropertyChangedEventArgs e) {
-            ChargeParameter batteryManagement = sender as ChargeParameter;
-            if (batteryManagement == null) return;
+            ChargeParameter chargeParameter = sender as ChargeParameter;
+            if (chargeParameter == null) return;
 
             foreach (PropertyInfo mvmProperty in _properties) {
                 if (mvmProperty.Name != e.PropertyName || !mvmProperty.CanWrite) continue;
-                foreach (PropertyInfo property in batteryManagement.Properties) {
+                foreach (PropertyInfo property in chargeParameter.Properties) {
                     if (property.Name != mvmProperty.Name || !mvmProperty.CanRead) continue;
-                    var value = property.GetValue(batteryManagement, null);
+                    var value = property.GetValue(chargeParameter, null);
                     mvmProperty.SetValue(this, value, null);
                 }
             }

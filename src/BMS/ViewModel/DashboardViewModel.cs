@@ -254,7 +254,7 @@ namespace BMS.ViewModel
         }
 
 
-        #region Poperties
+        #region Properties
 
 
 
@@ -440,7 +440,6 @@ namespace BMS.ViewModel
         }
 
         #endregion
-        PropertyInfo[] _properties; // cache the properties for faster lookups
         /// <summary>
         /// Refreshes the dashboard property whose name matches the changed model property. A null
         /// or empty name matches nothing, so a blanket change refreshes nothing. Renaming a

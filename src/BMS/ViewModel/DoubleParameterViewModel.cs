@@ -93,14 +93,14 @@ namespace BMS.ViewModel {
         /// name matches nothing. Renaming either side breaks updates silently.
         /// </summary>
         private void OnPropertyChanged(object sender, PropertyChangedEventArgs e) {
-            DoubleParameter batteryManagement = sender as DoubleParameter;
-            if (batteryManagement == null) return;
+            DoubleParameter doubleParameter = sender as DoubleParameter;
+            if (doubleParameter == null) return;
 
             foreach (PropertyInfo mvmProperty in _properties) {
                 if (mvmProperty.Name != e.PropertyName || !mvmProperty.CanWrite) continue;
-                foreach (PropertyInfo property in batteryManagement.Properties) {
+                foreach (PropertyInfo property in doubleParameter.Properties) {
                     if (property.Name != mvmProperty.Name || !mvmProperty.CanRead) continue;
-                    var value = property.GetValue(batteryManagement, null);
+                    var value = property.GetValue(doubleParameter, null);
                     mvmProperty.SetValue(this, value, null);
                 }
             }

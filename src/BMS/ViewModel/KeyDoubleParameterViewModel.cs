@@ -16,8 +16,8 @@ namespace BMS.ViewModel {
         private double _maxScaleValue;
         private double _minScaleValue;
         private Uri _scaleImage;
-        public KeyDoubleParameterViewModel(KeyDoubleParameter doubleParameter) {
-            KeyDoubleParameter = doubleParameter;
+        public KeyDoubleParameterViewModel(KeyDoubleParameter keyDoubleParameter) {
+            KeyDoubleParameter = keyDoubleParameter;
             // Nothing here unsubscribes, so the model keeps this view model alive.
             KeyDoubleParameter.PropertyChanged += OnPropertyChanged;
             _properties = GetType().GetProperties();
@@ -100,14 +100,14 @@ namespace BMS.ViewModel {
         /// updates without a compile error.
         /// </summary>
         private void OnPropertyChanged(object sender, PropertyChangedEventArgs e) {
-            KeyDoubleParameter batteryManagement = sender as KeyDoubleParameter;
-            if (batteryManagement == null) return;
+            KeyDoubleParameter keyDoubleParameter = sender as KeyDoubleParameter;
+            if (keyDoubleParameter == null) return;
 
             foreach (PropertyInfo mvmProperty in _properties) {
                 if (mvmProperty.Name != e.PropertyName || !mvmProperty.CanWrite) continue;
-                foreach (PropertyInfo property in batteryManagement.Properties) {
+                foreach (PropertyInfo property in keyDoubleParameter.Properties) {
                     if (property.Name != mvmProperty.Name || !mvmProperty.CanRead) continue;
-                    var value = property.GetValue(batteryManagement, null);
+                    var value = property.GetValue(keyDoubleParameter, null);
                     mvmProperty.SetValue(this, value, null);
                 }
             }

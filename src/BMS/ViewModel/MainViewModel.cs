@@ -103,14 +103,14 @@ namespace BMS.ViewModel
 					                             };
 
 				// Setup debug output
-				_bluetoothDeviceConnection.DebugMessageEvent += _bluetoothDeviceConnection_DebugMessageEvent;
+				_bluetoothDeviceConnection.DebugMessageEvent += OnDebugMessage;
 
 				_dataService.Initialize(BatteryManagement, _bluetoothDeviceConnection);
 			}
 			else
 			{
 				_ftdiDeviceConnection = new FtdiDeviceConnection();
-				_ftdiDeviceConnection.DebugMessageEvent += _bluetoothDeviceConnection_DebugMessageEvent;
+				_ftdiDeviceConnection.DebugMessageEvent += OnDebugMessage;
 
 				_dataService.Initialize(BatteryManagement, _ftdiDeviceConnection);
 			}
@@ -143,7 +143,7 @@ namespace BMS.ViewModel
 			BatteryManagement.State = BatteryManagementState.NotDiscovered;
 		}
 
-		private void _bluetoothDeviceConnection_DebugMessageEvent(string pMessage)
+		private void OnDebugMessage(string pMessage)
 		{
 			DebugText = DebugText+pMessage + Environment.NewLine;
 		}
@@ -167,7 +167,7 @@ namespace BMS.ViewModel
 				(batteryManagement, error) =>
 				{
 					// try to do proper disconnect if device gets disconnected
-					_dataService.DetectDeviceDisconnection((batteryManagement2, error2) =>
+					_dataService.DetectDeviceDisconnection((lostModel, lostError) =>
 						{
 							// Setting NotDiscovered also calls ResetModel again through
 							// HandleStateChange. Each disconnection restarts discovery, which
@@ -176,7 +176,7 @@ namespace BMS.ViewModel
 							_batteryManagement.Connected = false;
 							_batteryManagement.State = BatteryManagementState.NotDiscovered;
 
-							// Start discovearing again
+							// Start discovering again
 							StartDiscovering();
 						});
 
@@ -189,10 +189,10 @@ namespace BMS.ViewModel
 								DoNotHide = true
 							});
 
-					_dataService.ReadSettings((batteryManagement2, error2) =>
+					_dataService.ReadSettings((readModel, readError) =>
 						{
 							// show status message
-							if (error2 != null)
+							if (readError != null)
 							{
 								Messenger.Default.Send(new StatusMessage
 									                       {
@@ -203,7 +203,7 @@ namespace BMS.ViewModel
 							else
 							{
 								// What the unit holds now: the calibration window's Save sends only what differs.
-								batteryManagement2.OriginalCalibrationSettings = batteryManagement2.CalibrationSettings.Copy();
+								readModel.OriginalCalibrationSettings = readModel.CalibrationSettings.Copy();
 								Messenger.Default.Send(new StatusMessage
 									                       {
 										                       IsError = false,
@@ -216,12 +216,12 @@ namespace BMS.ViewModel
 							// the state is left as it is.
 							if (_currentViewTab == ViewTabs.Settings)
 							{
-								batteryManagement2.State = BatteryManagementState.NotDiscovered;
+								readModel.State = BatteryManagementState.NotDiscovered;
 							}
 							else if (_currentViewTab == ViewTabs.Dashboard)
 							{
 								// Let it connect to the device in order to read data for the dashboard
-								batteryManagement2.State = BatteryManagementState.ReadData;
+								readModel.State = BatteryManagementState.ReadData;
 							}
 						});
 				});
@@ -232,8 +232,7 @@ namespace BMS.ViewModel
 			get
 			{
 				var assemblyName = Assembly.GetExecutingAssembly().GetName();
-				var appVersion = assemblyName.Version.Major + "." + assemblyName.Version.Minor + "." + assemblyName.Version.Build;
-				return appVersion;
+				return assemblyName.Version.Major + "." + assemblyName.Version.Minor + "." + assemblyName.Version.Build;
 			}
 		}
 

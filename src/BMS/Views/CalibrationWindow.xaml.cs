@@ -15,7 +15,7 @@ namespace BMS.Views
 		{
 			this.InitializeComponent();
 
-            this.Loaded += new RoutedEventHandler(CalibrationWindow_Loaded);
+            this.Loaded += CalibrationWindow_Loaded;
 
             Closing += CalibrationWindow_Closing;
 		}
@@ -28,7 +28,7 @@ namespace BMS.Views
 
             this.InitializeComponent();
 
-            this.Loaded += new RoutedEventHandler(CalibrationWindow_Loaded);
+            this.Loaded += CalibrationWindow_Loaded;
 
             Closing += CalibrationWindow_Closing;
 		}

@@ -13,7 +13,7 @@ namespace BMS.Views {
         /// Registered as "State" to match the CLR property. The Off default raises no callback, so
         /// no state is applied until State first changes.
         /// </summary>
-        public static readonly DependencyProperty OnProperty = DependencyProperty.Register ("State", typeof (ChargeState), typeof (LightBalanced), new PropertyMetadata (ChargeState.Off, OnStatePropertyChanged));
+        public static readonly DependencyProperty StateProperty = DependencyProperty.Register ("State", typeof (ChargeState), typeof (LightBalanced), new PropertyMetadata (ChargeState.Off, OnStatePropertyChanged));
 
         public LightBalanced () {
             InitializeComponent ();
@@ -35,8 +35,8 @@ namespace BMS.Views {
         }
 
         public ChargeState State {
-            get { return (ChargeState)GetValue (OnProperty); }
-            set { SetValue (OnProperty, value); }
+            get { return (ChargeState)GetValue (StateProperty); }
+            set { SetValue (StateProperty, value); }
         }
 
         private static void OnStatePropertyChanged (DependencyObject sender, DependencyPropertyChangedEventArgs args) {

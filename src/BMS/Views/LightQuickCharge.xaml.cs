@@ -8,15 +8,15 @@ namespace BMS.Views {
         /// Registered as "State" to match the CLR property, so bindings use State. With the Off
         /// default, no state is applied until State first changes.
         /// </summary>
-        public static readonly DependencyProperty OnProperty = DependencyProperty.Register ("State", typeof (ChargeState), typeof (LightQuickCharge), new PropertyMetadata (ChargeState.Off, OnStatePropertyChanged));
+        public static readonly DependencyProperty StateProperty = DependencyProperty.Register ("State", typeof (ChargeState), typeof (LightQuickCharge), new PropertyMetadata (ChargeState.Off, OnStatePropertyChanged));
 
         public LightQuickCharge () {
             InitializeComponent ();
         }
 
         public ChargeState State {
-            get { return (ChargeState)GetValue (OnProperty); }
-            set { SetValue (OnProperty, value); }
+            get { return (ChargeState)GetValue (StateProperty); }
+            set { SetValue (StateProperty, value); }
         }
 
         private static void OnStatePropertyChanged (DependencyObject sender, DependencyPropertyChangedEventArgs args) {

@@ -15,16 +15,16 @@ namespace BMS.Views
         {
             get
             {
-                return (ChargeState)GetValue(OnProperty);
+                return (ChargeState)GetValue(StateProperty);
             }
             set
             {
-                SetValue(OnProperty, value);
+                SetValue(StateProperty, value);
             }
         }
 
 
-        public static readonly DependencyProperty OnProperty =
+        public static readonly DependencyProperty StateProperty =
             DependencyProperty.Register("State", typeof(ChargeState), typeof(LightQuickCharge2), new PropertyMetadata(ChargeState.Off, OnStatePropertyChanged));
 
         static void OnStatePropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)

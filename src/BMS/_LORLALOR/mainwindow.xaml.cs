@@ -11,7 +11,7 @@ namespace _LORLALOR
 {
     public partial class MainWindow : Window
     {
-        private BMS.Views.DebugWindow _debugWindow = new BMS.Views.DebugWindow();
+        private DebugWindow _debugWindow = new DebugWindow();
 
         public MainWindow()
         {
@@ -30,7 +30,7 @@ namespace _LORLALOR
             Left = ws.WindowLeft;
             WindowState = ws.WindowState;
 
-            KeyDown += new System.Windows.Input.KeyEventHandler(MainWindow_KeyDown);
+            KeyDown += MainWindow_KeyDown;
 
             Messenger.Default.Register<SwitchTabMessage>(this, SwitchTabView);
             Messenger.Default.Register<ShowCalibrationMessage>(this, ShowCalibrationWindow);
