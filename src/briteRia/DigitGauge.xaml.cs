@@ -90,8 +90,7 @@ namespace _briteRia
         {
             var digits = d as DigitGauge;
             if (digits == null) return;
-            string newFormat = (string)e.NewValue;
-            digits.OnFormatChanged(newFormat);
+            digits.OnFormatChanged((string)e.NewValue);
         }
 
         public Uri CurrentSource
@@ -156,23 +155,23 @@ namespace _briteRia
             }
         }
 
-        static void OnIsEnabledPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        static void OnIsConnectedPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var digits = d as DigitGauge;
 
             if (digits == null) return;
 
-            digits.OnIsEnabledChanged((bool)e.NewValue);
+            digits.OnIsConnectedChanged((bool)e.NewValue);
         }
 
         /// <summary>
-        /// This handles IsConnected, not IsEnabled. On disconnect the display is first reset to
-        /// zero and then every digit, dot and sign is hidden. Reconnecting does nothing here; the
-        /// next value update makes the digits visible again.
+        /// On disconnect the display is first reset to zero and then every digit, dot and sign is
+        /// hidden. Reconnecting does nothing here; the next value update makes the digits visible
+        /// again.
         /// </summary>
-        private void OnIsEnabledChanged(bool isEnabled)
+        private void OnIsConnectedChanged(bool isConnected)
         {
-            if (isEnabled) return;
+            if (isConnected) return;
 
             OnCurrentValueChanged(CurrentValue, 0.0);
             CheckHideDigits();
@@ -199,7 +198,7 @@ namespace _briteRia
 
         public static readonly DependencyProperty IsConnectedProperty = DependencyProperty.Register("IsConnected",
            typeof(bool), typeof(DigitGauge),
-           new PropertyMetadata(false, OnIsEnabledPropertyChanged));
+           new PropertyMetadata(false, OnIsConnectedPropertyChanged));
 
         /// <summary>
         /// Only the lit labels are hidden. The dim background labels stay, so a disconnected gauge
@@ -260,10 +259,10 @@ namespace _briteRia
 
             // The sign takes a character slot, so it counts toward the width used to pick how far
             // the digits move.
-            var lenght = newFormat.Length;
+            var length = newFormat.Length;
             if (ShowSign)
             {
-                lenght++;
+                length++;
             }
 
             var leftMargin = 31;
@@ -285,9 +284,9 @@ namespace _briteRia
             lblDigitsBack0.Visibility = Visibility.Visible;
             lblDigitsBack1.Visibility = Visibility.Visible;
             lblDigitsBack2.Visibility = Visibility.Visible;
-            _appliedLength = lenght;
+            _appliedLength = length;
 
-            if (lenght == 1)
+            if (length == 1)
             {
                 lblDigitsBack0.Visibility = Visibility.Collapsed;
                 lblDigitsBack1.Visibility = Visibility.Collapsed;
@@ -302,7 +301,7 @@ namespace _briteRia
                 ChangeLeftMargin(lblDigits3, -leftMargin);
                 ChangeLeftMargin(lblDigitsBack3, -leftMargin);
             }
-            else if (lenght == 2)
+            else if (length == 2)
             {
                 lblDigitsBack0.Visibility = Visibility.Collapsed;
                 lblDigitsBack1.Visibility = Visibility.Collapsed;
@@ -321,7 +320,7 @@ namespace _briteRia
                 ChangeLeftMargin(lblDigits3, -leftMargin);
                 ChangeLeftMargin(lblDigitsBack3, -leftMargin);
             }
-            else if (lenght == 3)
+            else if (length == 3)
             {
                 // Three slots need no shift. Only the unused first slot's unlit ghost is hidden.
                 lblDigitsBack0.Visibility = Visibility.Collapsed;
@@ -344,8 +343,7 @@ namespace _briteRia
             // The value is formatted with the invariant culture so the decimal separator is always
             // '.', which is what the Replace below strips out. With format "0.00", 3.14159 becomes
             // "3.14" and then "314".
-            string mFormat = DisplayFormat;
-            string converted = newValue.ToString(mFormat, CultureInfo.InvariantCulture.NumberFormat);
+            string converted = newValue.ToString(DisplayFormat, CultureInfo.InvariantCulture.NumberFormat);
 
             // The minus is removed because the sign, when shown, has its own label further down.
             // Digit slots hold only the digits themselves.
@@ -415,10 +413,10 @@ namespace _briteRia
             }
 
             // With a two- or three-character format, the sign moves into the first free digit slot
-            // instead of the separate plus label. labelSing tracks which label gets the sign text.
+            // instead of the separate plus label. signLabel tracks which label gets the sign text.
             if (ShowSign)
             {
-                var labelSing = lblPlus;
+                var signLabel = lblPlus;
                 if (DisplayFormat.Length == 2)
                 {
                     lblPlus.Visibility = Visibility.Collapsed;
@@ -427,7 +425,7 @@ namespace _briteRia
                     lblDigitsBack1.Visibility = Visibility.Visible;
                     lblDigits1.Visibility = Visibility.Visible;
 
-                    labelSing = lblDigits1;
+                    signLabel = lblDigits1;
                 }
                 if (DisplayFormat.Length == 3)
                 {
@@ -436,22 +434,22 @@ namespace _briteRia
                     lblDigitsBack0.Content = "+ ";
                     lblDigits0.Visibility = Visibility.Visible;
 
-                    labelSing = lblDigits0;
+                    signLabel = lblDigits0;
                 }
 
 
                 // The sign label is shown again, as a disconnect hides it.
-                labelSing.Visibility = Visibility.Visible;
+                signLabel.Visibility = Visibility.Visible;
 
                 // Readings with a magnitude under 0.5 show no sign at all, so a value that rounds
                 // to zero never shows +0 or -0.
                 if (Math.Abs(newValue) < 0.5)
                 {
-                    labelSing.Content = "  ";
+                    signLabel.Content = "  ";
                 }
                 else
                 {
-                    labelSing.Content = newValue > 0 ? "+ " : "- ";
+                    signLabel.Content = newValue > 0 ? "+ " : "- ";
                 }
 
             }
@@ -463,47 +461,46 @@ namespace _briteRia
 
         private static void OnCurrentSourcePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var pointer = d as DigitGauge;
-            if (pointer == null) return;
-            var uri = (Uri)e.NewValue;
+            var digits = d as DigitGauge;
+            if (digits == null) return;
         }
 
         static void OnShowSignPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var pointer = d as DigitGauge;
-            if (pointer == null) return;
+            var digits = d as DigitGauge;
+            if (digits == null) return;
 
             var sign = (bool)e.NewValue;
-            pointer.lblPlus.Visibility = sign ? Visibility.Visible : Visibility.Collapsed;
-            pointer.lblPlusBack.Visibility = sign ? Visibility.Visible : Visibility.Collapsed;
+            digits.lblPlus.Visibility = sign ? Visibility.Visible : Visibility.Collapsed;
+            digits.lblPlusBack.Visibility = sign ? Visibility.Visible : Visibility.Collapsed;
 
             // Turning on ShowSign moves every digit and dot 30 pixels left and narrows the border
             // by the same amount; turning it off moves them back and widens the border again.
             var leftMargin = sign ? 30 : -30;
 
-            pointer.ChangeLeftMargin(pointer.lblDot1, -leftMargin);
-            pointer.ChangeLeftMargin(pointer.lblDot1Back, -leftMargin);
+            digits.ChangeLeftMargin(digits.lblDot1, -leftMargin);
+            digits.ChangeLeftMargin(digits.lblDot1Back, -leftMargin);
 
-            pointer.ChangeLeftMargin(pointer.lblDot2, -leftMargin);
-            pointer.ChangeLeftMargin(pointer.lblDot2Back, -leftMargin);
+            digits.ChangeLeftMargin(digits.lblDot2, -leftMargin);
+            digits.ChangeLeftMargin(digits.lblDot2Back, -leftMargin);
 
-            pointer.ChangeLeftMargin(pointer.lblDot3, -leftMargin);
-            pointer.ChangeLeftMargin(pointer.lblDotBack3, -leftMargin);
+            digits.ChangeLeftMargin(digits.lblDot3, -leftMargin);
+            digits.ChangeLeftMargin(digits.lblDotBack3, -leftMargin);
 
 
-            pointer.ChangeLeftMargin(pointer.lblDigits0, -leftMargin);
-            pointer.ChangeLeftMargin(pointer.lblDigitsBack0, -leftMargin);
+            digits.ChangeLeftMargin(digits.lblDigits0, -leftMargin);
+            digits.ChangeLeftMargin(digits.lblDigitsBack0, -leftMargin);
 
-            pointer.ChangeLeftMargin(pointer.lblDigits1, -leftMargin);
-            pointer.ChangeLeftMargin(pointer.lblDigitsBack1, -leftMargin);
+            digits.ChangeLeftMargin(digits.lblDigits1, -leftMargin);
+            digits.ChangeLeftMargin(digits.lblDigitsBack1, -leftMargin);
 
-            pointer.ChangeLeftMargin(pointer.lblDigits2, -leftMargin);
-            pointer.ChangeLeftMargin(pointer.lblDigitsBack2, -leftMargin);
+            digits.ChangeLeftMargin(digits.lblDigits2, -leftMargin);
+            digits.ChangeLeftMargin(digits.lblDigitsBack2, -leftMargin);
 
-            pointer.ChangeLeftMargin(pointer.lblDigits3, -leftMargin);
-            pointer.ChangeLeftMargin(pointer.lblDigitsBack3, -leftMargin);
+            digits.ChangeLeftMargin(digits.lblDigits3, -leftMargin);
+            digits.ChangeLeftMargin(digits.lblDigitsBack3, -leftMargin);
 
-            pointer.border.Width -= leftMargin;
+            digits.border.Width -= leftMargin;
         }
 
         /// <summary>
@@ -512,32 +509,32 @@ namespace _briteRia
         /// </summary>
         static void OnShowDot1PropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var pointer = d as DigitGauge;
-            if (pointer == null) return;
+            var digits = d as DigitGauge;
+            if (digits == null) return;
 
-            var sign = (bool)e.NewValue;
-            pointer.lblDot1.Visibility = sign ? Visibility.Visible : Visibility.Collapsed;
-            pointer.lblDot1Back.Visibility = sign ? Visibility.Visible : Visibility.Collapsed;
+            var visible = (bool)e.NewValue;
+            digits.lblDot1.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
+            digits.lblDot1Back.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
         }
 
         static void OnShowDot2PropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var pointer = d as DigitGauge;
-            if (pointer == null) return;
+            var digits = d as DigitGauge;
+            if (digits == null) return;
 
-            var sign = (bool)e.NewValue;
-            pointer.lblDot2.Visibility = sign ? Visibility.Visible : Visibility.Collapsed;
-            pointer.lblDot2Back.Visibility = sign ? Visibility.Visible : Visibility.Collapsed;
+            var visible = (bool)e.NewValue;
+            digits.lblDot2.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
+            digits.lblDot2Back.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
         }
 
         static void OnShowDot3PropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var pointer = d as DigitGauge;
-            if (pointer == null) return;
+            var digits = d as DigitGauge;
+            if (digits == null) return;
 
-            var sign = (bool)e.NewValue;
-            pointer.lblDot3.Visibility = sign ? Visibility.Visible : Visibility.Collapsed;
-            pointer.lblDotBack3.Visibility = sign ? Visibility.Visible : Visibility.Collapsed;
+            var visible = (bool)e.NewValue;
+            digits.lblDot3.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
+            digits.lblDotBack3.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public override void OnApplyTemplate()
