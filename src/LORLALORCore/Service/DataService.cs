@@ -910,14 +910,14 @@ namespace _LORLALORCore.Service
 			{
 				_batteryManagement.Version = strVersion[0];
 				Int32 cellCapacity, voltageScaleNr, currentSensorNr;
-				Boolean success = Int32.TryParse(strVersion[1], out cellCapacity);
-				Boolean success1 = Int32.TryParse(strVersion[2], out currentSensorNr);
-				Boolean success2 = Int32.TryParse(strVersion[3], out voltageScaleNr);
-				if (success)
+				Boolean capacityParsed = Int32.TryParse(strVersion[1], out cellCapacity);
+				Boolean sensorParsed = Int32.TryParse(strVersion[2], out currentSensorNr);
+				Boolean scaleParsed = Int32.TryParse(strVersion[3], out voltageScaleNr);
+				if (capacityParsed)
 				{
-					if (success1)
+					if (sensorParsed)
 					{
-						if (success2)
+						if (scaleParsed)
 						{
 							_batteryManagement.CellCapacity = cellCapacity;
 							_batteryManagement.VoltageScaleNr = voltageScaleNr;
