@@ -57,10 +57,10 @@ namespace _123FTDIConnection
 
         /// <summary>
         /// When set, the reader counts polls and fakes a lost connection once the count passes
-        /// mNrCharsBeforeError.
+        /// mNrPollsBeforeError.
         /// </summary>
         private bool mSimulateDeviceInterference = false;
-        private const int mNrCharsBeforeError = 1000;
+        private const int mNrPollsBeforeError = 1000;
 
         public override bool SimulateDeviceInterference
         {
@@ -427,9 +427,9 @@ namespace _123FTDIConnection
 
                 // Only FT_IO_ERROR or the simulated fault counts as lost; other bad statuses fall
                 // through with the last byte count.
-                if ((SimulateDeviceInterference && ErrorCounter > mNrCharsBeforeError) || Status != FTDI.FT_STATUS.FT_OK)
+                if ((SimulateDeviceInterference && ErrorCounter > mNrPollsBeforeError) || Status != FTDI.FT_STATUS.FT_OK)
                 {
-                    if ((SimulateDeviceInterference && ErrorCounter > mNrCharsBeforeError) ||  (Status == FTDI.FT_STATUS.FT_IO_ERROR))
+                    if ((SimulateDeviceInterference && ErrorCounter > mNrPollsBeforeError) ||  (Status == FTDI.FT_STATUS.FT_IO_ERROR))
                     {
                         // In the event that an error occurs, simulate the disconnection of the device
                         ErrorCounter = 0;
